@@ -54,7 +54,7 @@ namespace ValheimScooter
                 Plugin.Log.LogInfo($"cg350_build: moved to {player.transform.position}");
 
                 // stock what's missing
-                var needed = new[] { ("Hammer", 1), ("Coins", ScooterConfig.PriceCoins.Value), ("Bronze", 4), ("LeatherScraps", 6) };
+                var needed = new[] { ("Hammer", 1), ("Coins", ScooterConfig.ScooterPriceCoins.Value), ("Bronze", 6), ("LeatherScraps", 6) };
                 foreach (var (shortName, amount) in needed)
                 {
                     GameObject p = ZNetScene.instance.GetPrefab(shortName);

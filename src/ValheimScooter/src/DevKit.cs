@@ -50,6 +50,7 @@ namespace ValheimScooter
 
             Console.SetConsoleEnabledForThisSession();
             CommandManager.Instance.AddConsoleCommand(new ShotCommand());
+            CommandManager.Instance.AddConsoleCommand(new BuildCommand());
         }
 
         private static IEnumerator AutoStartRoutine(FejdStartup fejd)
