@@ -28,7 +28,7 @@ namespace Jotunn
         internal static GameObject Item(string name) => ObjectDB.instance.GetItemPrefab(name);
 
         internal static Piece.Requirement[] Requirements(List<RequirementConfig> reqs) =>
-            reqs.Select(r => new Piece.Requirement { m_resItem = Item(r.Item).GetComponent<ItemDrop>(), m_amount = r.Amount, m_amountPerLevel = r.AmountPerLevel, m_recover = r.Recover }).ToArray();
+            reqs.Select(r => new Piece.Requirement { m_resItem = Item(r.Item).GetComponent<ItemDrop>(), m_amount = r.Amount }).ToArray();
 
         internal static CraftingStation Station(string name) =>
             string.IsNullOrEmpty(name) ? null : ZNetScene.instance.GetPrefab(name)?.GetComponent<CraftingStation>();
@@ -63,15 +63,12 @@ namespace Jotunn.Configs
     public class RequirementConfig
     {
         public string Item;
-        public int Amount, AmountPerLevel;
-        public bool Recover;
+        public int Amount;
 
-        public RequirementConfig(string item, int amount, int amountPerLevel = 0, bool recover = false)
+        public RequirementConfig(string item, int amount)
         {
             Item = item;
             Amount = amount;
-            AmountPerLevel = amountPerLevel;
-            Recover = recover;
         }
     }
 
@@ -99,7 +96,7 @@ namespace Jotunn.Configs
     {
         public string Name, Description, CraftingStation;
         public float Weight = -1f;
-        public int StackSize = -1, Amount = 1;
+        public int StackSize = -1;
         internal readonly List<RequirementConfig> Requirements = new List<RequirementConfig>();
         public void AddRequirement(RequirementConfig requirement) => Requirements.Add(requirement);
     }
@@ -282,7 +279,6 @@ namespace Jotunn.Managers
                 Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
                 recipe.name = "Recipe_" + item.ItemPrefab.name;
                 recipe.m_item = item.ItemDrop;
-                recipe.m_amount = item.Config.Amount;
                 recipe.m_craftingStation = Hooks.Station(item.Config.CraftingStation);
                 recipe.m_resources = Hooks.Requirements(item.Config.Requirements);
                 db.m_recipes.Add(recipe);
@@ -320,7 +316,7 @@ namespace Jotunn.Managers
         public class RenderRequest
         {
             public GameObject Target;
-            public Quaternion Rotation = Quaternion.identity;
+            public Quaternion Rotation;
             public int Width = 128, Height = 128;
             public float DistanceMultiplier = 1f;
             public bool UseCache = true;

@@ -26,12 +26,6 @@ public static class StringExtensionMethods
     }
 }
 
-public struct Vector2i
-{
-    public int x, y;
-    public Vector2i(int x, int y) { this.x = x; this.y = y; }
-}
-
 public class ZPackage
 {
     private readonly MemoryStream m_stream;
@@ -160,7 +154,6 @@ public interface IDoodadController
     void OnUseStart(Player player);
     void OnUseStop(Player player);
     void ApplyControlls(Vector3 moveDir, Vector3 lookDir, bool run, bool autoRun, bool block);
-    Component GetControlledComponent();
     bool IsValid();
 }
 
@@ -174,7 +167,7 @@ public class HitData
     [Serializable]
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_blunt, m_chop, m_pickaxe;
     }
 
     public DamageTypes m_damage;
@@ -228,7 +221,7 @@ public class SEMan
 
 public class Skills
 {
-    public enum SkillType { None = 0, Swords = 1, Knives = 2, Clubs = 3, Run = 102, Swim = 103, Ride = 110 }
+    public enum SkillType { None = 0, Ride = 110 }
     private readonly Dictionary<SkillType, float> m_skillLevels = new Dictionary<SkillType, float>();
 
     public float GetSkillFactor(SkillType skillType) =>
@@ -261,7 +254,6 @@ public class CharacterDrop : MonoBehaviour
     public class Drop
     {
         public GameObject m_prefab;
-        public int m_amountMin = 1, m_amountMax = 1;
     }
 
     public List<Drop> m_drops = new List<Drop>();
@@ -272,7 +264,6 @@ public class FootStep : MonoBehaviour
     [Serializable]
     public class StepEffect
     {
-        public string m_name = "";
         public GameObject[] m_effectPrefabs = new GameObject[0];
     }
 
@@ -282,11 +273,6 @@ public class FootStep : MonoBehaviour
 public class Demister : MonoBehaviour
 {
     public ParticleSystemForceField m_forceField;
-    public static readonly List<Demister> m_instances = new List<Demister>();
-
-    private void Awake() { if (m_forceField == null) m_forceField = GetComponent<ParticleSystemForceField>(); }
-    private void OnEnable() => m_instances.Add(this);
-    private void OnDisable() => m_instances.Remove(this);
 }
 
 public class EnvMan : MonoBehaviour
@@ -301,7 +287,6 @@ public class EnvMan : MonoBehaviour
 
     public float GetDayFraction() => m_debugTimeOfDay ? m_debugTime : (Time.time / m_dayLengthSec + 0.3f) % 1f;
     public static bool IsNight() => instance != null && (instance.GetDayFraction() < 0.25f || instance.GetDayFraction() > 0.75f);
-    public static bool IsDay() => !IsNight();
     public void SetForceEnvironment(string env) => m_forceEnv = env;
 }
 
@@ -324,7 +309,6 @@ public class InventoryGui : MonoBehaviour
     public Container m_currentContainer;
 
     private void Awake() => instance = this;
-    public static bool IsVisible() => instance != null && instance.m_currentContainer != null;
     public bool IsContainerOpen() => m_currentContainer != null;
     public void Show(Container container, int activeGroup = 1) => m_currentContainer = container;
     public void Hide() => m_currentContainer = null;

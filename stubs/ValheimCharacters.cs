@@ -45,7 +45,6 @@ public class Character : MonoBehaviour
 
     public float GetHealth() => m_nview.GetZDO().GetFloat("health");
     public void SetHealth(float health) => m_nview.GetZDO().Set("health", health);
-    public float GetMaxHealth() => m_nview.GetZDO().GetFloat("max_health");
     public void SetMaxHealth(float health) => m_nview.GetZDO().Set("max_health", health);
 
     public bool IsAttached() => m_attached;
@@ -99,8 +98,8 @@ public class Humanoid : Character
 
 public class Player : Humanoid
 {
-    public enum PlacementStatus { Valid, Invalid, BlockedbyPlayer, NoBuildZone, PrivateZone, MoreSpace, NoTeleportArea, ExtensiveWork, NeedCultivated, NeedDirt, NotInDungeon, NoRayHits }
-    public enum RequirementMode { CanBuild, IsKnown, CanAlmostBuild }
+    public enum PlacementStatus { Valid, Invalid, NoRayHits }
+    public enum RequirementMode { CanBuild, IsKnown }
 
     public static Player m_localPlayer;
     public static bool m_debugMode;
@@ -121,7 +120,7 @@ public class Player : Humanoid
     private GameObject m_placementGhost;
     private PlacementStatus m_placementStatus = PlacementStatus.Invalid;
     private int m_placeRotation;
-    private bool m_teleporting, m_distantTeleport;
+    private bool m_teleporting;
     private float m_teleportTimer;
     private Vector3 m_teleportTargetPos;
     private Quaternion m_teleportTargetRot;
@@ -292,7 +291,6 @@ public class Player : Humanoid
     {
         if (m_teleporting) return false;
         m_teleporting = true;
-        m_distantTeleport = distantTeleport;
         m_teleportTimer = 0f;
         m_teleportTargetPos = pos;
         m_teleportTargetRot = rot;
@@ -464,7 +462,6 @@ public class Sadle : MonoBehaviour, Interactable, Hoverable, IDoodadController
     }
 
     public bool UpdateRiding(float dt) => HaveValidUser();
-    public Component GetControlledComponent() => m_character;
     public bool IsValid() => this;
 
     public float GetStamina() => m_nview.GetZDO().GetFloat("stamina", m_maxStamina);

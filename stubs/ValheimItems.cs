@@ -10,7 +10,7 @@ public class ItemDrop : MonoBehaviour
     [Serializable]
     public class ItemData
     {
-        public enum ItemType { None, Material, Consumable, OneHandedWeapon, Bow, Shield, Helmet, Chest, Ammo, Customization, Legs, Hands, Trophie, TwoHandedWeapon, Torch, Misc, Shoulder, Utility, Tool }
+        public enum ItemType { None, Material, Tool }
 
         [Serializable]
         public class SharedData
@@ -26,7 +26,7 @@ public class ItemDrop : MonoBehaviour
 
         public int m_stack = 1;
         public bool m_equipped;
-        public Vector2i m_gridPos;
+        public Vector2Int m_gridPos;
         public SharedData m_shared = new SharedData();
         [NonSerialized] public GameObject m_dropPrefab;
 
@@ -61,13 +61,13 @@ public class Inventory
     public bool IsTeleportable() => m_inventory.All(i => i.m_shared.m_teleportable);
     public float GetTotalWeight() => m_inventory.Sum(i => i.m_shared.m_weight * i.m_stack);
 
-    private bool FindEmptySlot(out Vector2i slot)
+    private bool FindEmptySlot(out Vector2Int slot)
     {
         for (int y = 0; y < m_height; y++)
             for (int x = 0; x < m_width; x++)
                 if (GetItemAt(x, y) == null)
                 {
-                    slot = new Vector2i(x, y);
+                    slot = new Vector2Int(x, y);
                     return true;
                 }
         slot = default;
@@ -82,7 +82,7 @@ public class Inventory
             ItemDrop.ItemData stack = m_inventory.FirstOrDefault(i => i.m_shared.m_name == proto.m_shared.m_name && i.m_stack < i.m_shared.m_maxStackSize);
             if (stack == null)
             {
-                if (!FindEmptySlot(out Vector2i slot)) break;
+                if (!FindEmptySlot(out Vector2Int slot)) break;
                 stack = proto.Clone();
                 stack.m_stack = 0;
                 stack.m_gridPos = slot;
@@ -99,7 +99,7 @@ public class Inventory
 
     public bool AddItem(ItemDrop.ItemData item)
     {
-        if (!FindEmptySlot(out Vector2i slot)) return false;
+        if (!FindEmptySlot(out Vector2Int slot)) return false;
         item.m_gridPos = slot;
         m_inventory.Add(item);
         Changed();
@@ -147,7 +147,7 @@ public class Inventory
             ItemDrop.ItemData item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
             item.m_dropPrefab = prefab;
             item.m_stack = pkg.ReadInt();
-            item.m_gridPos = new Vector2i(pkg.ReadInt(), pkg.ReadInt());
+            item.m_gridPos = new Vector2Int(pkg.ReadInt(), pkg.ReadInt());
             m_inventory.Add(item);
         }
         Changed();
@@ -215,7 +215,7 @@ public class Container : MonoBehaviour, Hoverable, Interactable
 
 public class Piece : MonoBehaviour
 {
-    public enum PieceCategory { Misc = 0, Crafting = 1, BuildingWorkbench = 2, BuildingStonecutter = 3, Furniture = 4, All = 100 }
+    public enum PieceCategory { Misc = 0, Crafting = 1, All = 100 }
 
     [Serializable]
     public class Requirement

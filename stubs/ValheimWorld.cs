@@ -290,7 +290,7 @@ public static class VanillaPrefabs
         lox.GetComponent<Character>().m_name = "$enemy_lox";
         lox.GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop());
         GameObject visual = Child(lox, "Visual", typeof(SkinnedMeshRenderer), typeof(FootStep));
-        visual.GetComponent<FootStep>().m_effects.Add(new FootStep.StepEffect { m_name = "walk" });
+        visual.GetComponent<FootStep>().m_effects.Add(new FootStep.StepEffect());
         GameObject saddle = Child(lox, "Saddle", typeof(Sadle), typeof(BoxCollider), typeof(MeshRenderer));
         saddle.GetComponent<Sadle>().m_mountIcon = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f));
         saddle.GetComponent<Sadle>().m_attachPoint = saddle.transform;

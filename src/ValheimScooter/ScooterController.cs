@@ -50,7 +50,7 @@ namespace ValheimScooter
 
         private Vector3 m_input;
         private float m_inputTime, m_skill, m_speed, m_lift;
-        private bool m_jump;
+        private bool m_jump, m_flat;
         private uint m_shownRevision = uint.MaxValue;
 
         /// <summary>The controller of the scooter that a component belongs to.</summary>
@@ -133,8 +133,11 @@ namespace ValheimScooter
             }
             if (Time.time - m_inputTime > InputTimeout) m_input = Vector3.zero;
 
-            // Hare while Run is held and the charge lasts; the ride skill halves the drain at most.
-            bool hare = m_input.y > 0f && sadle.GetStamina() > 0f;
+            // Hare while Run is held and the charge lasts; an empty charge is tortoise until
+            // it has recovered. The ride skill halves the drain at most.
+            if (sadle.GetStamina() <= 0f) m_flat = true;
+            else if (sadle.GetStamina() >= sadle.GetMaxStamina()) m_flat = false;
+            bool hare = m_input.y > 0f && !m_flat;
             if (hare && m_input.z != 0f)
                 sadle.UseStamina(sadle.m_runStaminaDrain * (1f - 0.5f * m_skill) * dt);
 
