@@ -9,34 +9,31 @@ using System.Reflection;
 
 namespace UnityEngine;
 
-public enum FindObjectsSortMode { None, InstanceID }
+public enum FindObjectsSortMode { None }
 
 public class Object
 {
+    internal const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+    static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", Members);
+    static readonly Dictionary<Type, FieldInfo[]> s_fields = new();
     static int s_nextId;
     readonly int id = ++s_nextId;
     internal bool destroyed;
 
     public virtual string name { get; set; } = "";
-    public int GetInstanceID() => id;
     public override string ToString() => name;
     public override int GetHashCode() => id;
-    public override bool Equals(object o) => o is null ? destroyed : ReferenceEquals(this, o);
 
     // Unity's fake null: a destroyed Object equals null.
-    public static bool operator ==(Object a, Object b) => a is null ? b is null || b.destroyed : b is null ? a.destroyed : ReferenceEquals(a, b);
+    public override bool Equals(object o) => o is null ? destroyed : ReferenceEquals(this, o);
+    public static bool operator ==(Object a, Object b) => a is null ? !b : a.Equals(b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
+    public static implicit operator bool(Object o) => o is not null && !o.destroyed;
 
-    public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, 0, default, default);
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, 1, default, default);
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-        (T)Clone(original, parent, worldPositionStays ? 0 : 1, default, default);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, 2, position, rotation);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-        (T)Clone(original, parent, 2, position, rotation);
-    public static Object Instantiate(Object original) => Clone(original, null, 0, default, default);
-    public static void DontDestroyOnLoad(Object target) { }
+    public static T Instantiate<T>(T original) where T : Object => Clone(original, null, 0);
+    public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, 1);
+    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Clone(original, parent, worldPositionStays ? 0 : 1);
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, 2, position, rotation);
 
     // Deferred to the end of the current (or next) Frame.Step.
     public static void Destroy(Object obj)
@@ -51,15 +48,12 @@ public class Object
         {
             Retire(g);
             Mark(g);
-            g.transform._parent?.children.Remove(g.transform);
+            g.transform.parent?.children.Remove(g.transform);
+            return;
         }
-        else if (obj is Transform) Debug.LogError("Can't destroy Transform component of '" + obj.name + "'.");
-        else
-        {
-            (obj as MonoBehaviour)?.Retire();
-            (obj as Component)?.gameObject.components.Remove((Component)obj);
-            obj.destroyed = true;
-        }
+        (obj as MonoBehaviour)?.Retire();
+        (obj as Component)?.gameObject.components.Remove((Component)obj);
+        obj.destroyed = true;
     }
 
     static void Retire(GameObject g)
@@ -76,88 +70,71 @@ public class Object
         GameObject.s_all.Remove(g);
     }
 
-    public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object
-    {
-        var list = new List<T>();
-        foreach (var g in GameObject.s_all.Where(g => g.activeInHierarchy).ToArray())
-            list.AddRange(g.components.Prepend<Object>(g).OfType<T>());
-        return mode == FindObjectsSortMode.None ? list.ToArray() : list.OrderBy(o => o.GetInstanceID()).ToArray();
-    }
+    public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object =>
+        GameObject.s_all.Where(g => g.activeInHierarchy).ToArray().SelectMany(g => g.components.Prepend<Object>(g).OfType<T>()).ToArray();
 
     // mode 0: the original's world pose, then parent keeping it; 1: under parent, locals kept; 2: the given world pose.
-    static Object Clone(Object original, Transform parent, int mode, Vector3 pos, Quaternion rot)
+    static T Clone<T>(T original, Transform parent, int mode, Vector3 position = default, Quaternion rotation = default) where T : Object
     {
         if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
         var map = new Dictionary<Object, Object>();
         GameObject src = original as GameObject ?? (original as Component)?.gameObject;
         if (src is null)
         {
-            Type t = original.GetType();
-            var copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? (Object)Activator.CreateInstance(t, true) : (Object)Serial.s_clone.Invoke(original, null);
-            Serial.CopyFields(original, map[original] = copy, map, 0);
+            var copy = (T)Activator.CreateInstance(original.GetType(), true);
+            CopyFields(original, map[original] = copy, map, 0);
             copy.name = original.name + "(Clone)";
             return copy;
         }
         GameObject.s_suspend++;
         try
         {
-            Transform st = src.transform, tr = CloneTree(src, map).transform;
-            foreach (var kv in map.ToArray())
-                if (kv.Key is Component && !(kv.Key is Transform)) Serial.CopyFields(kv.Key, kv.Value, map, 0);
-            tr.name = src.name + "(Clone)";
-            if (mode == 0) { tr.localPosition = st.position; tr.localRotation = st.rotation; }
-            tr.SetParent(parent, mode == 0);
-            if (mode == 2) tr.SetPositionAndRotation(pos, rot);
+            Transform clone = CloneTree(src, map).transform;
+            foreach (var (from, to) in map.ToArray())
+                if (from is Component and not Transform) CopyFields(from, to, map, 0);
+            clone.name = src.name + "(Clone)";
+            if (mode == 0)
+            {
+                clone.localPosition = src.transform.position;
+                clone.localRotation = src.transform.rotation;
+            }
+            clone.SetParent(parent, mode == 0);
+            if (mode == 2) clone.SetPositionAndRotation(position, rotation);
         }
-        finally { GameObject.s_suspend--; }
+        finally
+        {
+            GameObject.s_suspend--;
+        }
         GameObject.Refresh((GameObject)map[src]);
-        return map[original];
+        return (T)map[original];
     }
 
     static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
     {
-        var g = new GameObject(src.name) { activeSelf = src.activeSelf, layer = src.layer, tag = src.tag };
+        var g = new GameObject(src.name) { activeSelf = src.activeSelf, layer = src.layer };
         Transform st = src.transform, t = g.transform;
-        t.localPosition = st.localPosition; t.localRotation = st.localRotation; t.localScale = st.localScale;
+        t.localPosition = st.localPosition;
+        t.localRotation = st.localRotation;
+        t.localScale = st.localScale;
         map[src] = g;
         map[st] = t;
-        foreach (var c in src.components.Where(c => !(c is Transform)))
-        {
-            var n = (Component)Activator.CreateInstance(c.GetType(), true);
-            n._go = g;
-            g.components.Add(n);
-            map[c] = n;
-        }
-        foreach (var ch in st.children)
-        {
-            var ct = CloneTree(ch.gameObject, map).transform;
-            ct._parent = t;
-            t.children.Add(ct);
-        }
+        foreach (var c in src.components.Where(c => c is not Transform)) map[c] = g.AddComponent(c.GetType());
+        foreach (var child in st.children) CloneTree(child.gameObject, map).transform.SetParent(t, false);
         return g;
     }
-}
 
-// Copies serialized fields the way Unity's Instantiate does.
-static class Serial
-{
-    internal static readonly MethodInfo s_clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-    static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
-
-    internal static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth)
+    // Copies serialized fields the way Unity's Instantiate does.
+    static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth)
     {
-        for (Type t = from.GetType(); t != typeof(Object) && t != typeof(object) && t != null; t = t.BaseType)
+        for (Type t = from.GetType(); t != typeof(Object) && t != typeof(object); t = t.BaseType)
         {
-            if (!s_fields.TryGetValue(t, out var fs))
-                s_fields[t] = fs = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Storable(f.FieldType))
-                    .ToArray();
-            foreach (var f in fs) f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
+            if (!s_fields.TryGetValue(t, out var fields)) s_fields[t] = fields = t.GetFields(Members).Where(Serialized).ToArray();
+            foreach (var f in fields) f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
         }
     }
+
+    static bool Serialized(FieldInfo f) =>
+        !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Storable(f.FieldType);
 
     static bool Storable(Type t)
     {
@@ -168,51 +145,45 @@ static class Serial
 
     static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
     {
-        if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
+        if (v is Object o) return map.GetValueOrDefault(o, o);
         if (v is Array a)
         {
-            var arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
-            for (int i = 0; i < a.Length; i++) arr.SetValue(CopyValue(a.GetValue(i), map, depth), i);
-            return arr;
+            var array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+            for (int i = 0; i < a.Length; i++) array.SetValue(CopyValue(a.GetValue(i), map, depth), i);
+            return array;
         }
         Type t = v?.GetType();
-        if (v is IList l && t.IsGenericType)
+        if (v is IList list && t.IsGenericType)
         {
-            var nl = (IList)Activator.CreateInstance(t);
-            foreach (var e in l) nl.Add(CopyValue(e, map, depth));
-            return nl;
+            var copy = (IList)Activator.CreateInstance(t);
+            foreach (var e in list) copy.Add(CopyValue(e, map, depth));
+            return copy;
         }
         if (v is null || v is string || t.IsPrimitive || t.IsEnum || !t.IsDefined(typeof(SerializableAttribute), false) || depth > 10 || t.Namespace == "System") return v;
         // A [Serializable] struct (already a boxed copy) or class (cloned): its fields by the same rule.
-        object copy = t.IsValueType ? v : s_clone.Invoke(v, null);
-        CopyFields(v, copy, map, depth + 1);
-        return copy;
+        object clone = t.IsValueType ? v : s_memberwiseClone.Invoke(v, null);
+        CopyFields(v, clone, map, depth + 1);
+        return clone;
     }
 }
 
 public class GameObject : Object
 {
-    internal static readonly List<GameObject> s_all = new List<GameObject>();
+    internal static readonly List<GameObject> s_all = new();
     internal static int s_suspend;
-    internal readonly List<Component> components = new List<Component>();
+    internal readonly List<Component> components = new();
 
-    public GameObject() : this("New Game Object") { }
-
-    public GameObject(string name, params Type[] components)
+    public GameObject(string name)
     {
         this.name = name;
-        this.components.Add(transform = new Transform { _go = this });
+        components.Add(transform = new Transform { gameObject = this });
         s_all.Add(this);
-        foreach (var t in components) AddComponent(t);
     }
 
     public Transform transform { get; }
-    public GameObject gameObject => this;
     public int layer { get; set; }
-    public string tag { get; set; } = "Untagged";
     public bool activeSelf { get; internal set; } = true;
-    public bool activeInHierarchy => activeSelf && !destroyed && (transform._parent is null || transform._parent.gameObject.activeInHierarchy);
-    public bool CompareTag(string t) => tag == t;
+    public bool activeInHierarchy => activeSelf && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)
     {
@@ -233,94 +204,117 @@ public class GameObject : Object
 
     public Component AddComponent(Type type)
     {
-        foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-            if (GetComponent(rc.type) == null) AddComponent(rc.type);
         var c = (Component)Activator.CreateInstance(type, true);
-        c._go = this;
+        c.gameObject = this;
         components.Add(c);
         (c as MonoBehaviour)?.Sync();
         return c;
     }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
     public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-    public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
     public T GetComponentInChildren<T>(bool includeInactive = false) => Tree(this, includeInactive).OfType<T>().FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(this, includeInactive).OfType<T>().ToArray();
-    public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
 
-    public T[] GetComponentsInParent<T>()
+    public T GetComponentInParent<T>()
     {
-        var l = new List<T>();
-        for (Transform t = transform; !(t is null); t = t._parent)
-            if (t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.components.OfType<T>());
-        return l.ToArray();
+        for (Transform t = transform; t is not null; t = t.parent)
+        {
+            if (t.gameObject.activeInHierarchy && t.GetComponent<T>() is T c) return c;
+        }
+        return default;
     }
 
     // Components depth first, the object itself first (lazily, so First stops early).
     static IEnumerable<Component> Tree(GameObject g, bool inactive)
     {
-        if (!inactive && !g.activeInHierarchy) yield break;
-        foreach (var c in g.components) yield return c;
-        foreach (var ch in g.transform.children)
-            foreach (var c in Tree(ch.gameObject, inactive)) yield return c;
+        if (!inactive && !g.activeInHierarchy) return [];
+        return g.components.Concat(g.transform.children.SelectMany(t => Tree(t.gameObject, inactive)));
     }
 }
 
 public class Component : Object
 {
-    internal GameObject _go;
-
-    public GameObject gameObject => _go;
-    public Transform transform => _go.transform;
-    public override string name { get => _go.name; set => _go.name = value; }
-    public string tag { get => _go.tag; set => _go.tag = value; }
-    public bool CompareTag(string t) => _go.CompareTag(t);
-    public T GetComponent<T>() => _go.GetComponent<T>();
-    public Component GetComponent(Type type) => _go.GetComponent(type);
-    public T[] GetComponents<T>() => _go.GetComponents<T>();
-    public bool TryGetComponent<T>(out T component) => _go.TryGetComponent(out component);
-    public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
-    public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
-    public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();
-    public T[] GetComponentsInParent<T>() => _go.GetComponentsInParent<T>();
+    public GameObject gameObject { get; internal set; }
+    public Transform transform => gameObject.transform;
+    public override string name { get => gameObject.name; set => gameObject.name = value; }
+    public T GetComponent<T>() => gameObject.GetComponent<T>();
+    public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+    public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 }
 
 public class Behaviour : Component
 {
     [SerializeField] bool _enabled = true;
 
-    public bool enabled { get => _enabled; set { _enabled = value; (this as MonoBehaviour)?.Sync(); } }
-    public bool isActiveAndEnabled => _enabled && _go.activeInHierarchy;
+    public bool enabled
+    {
+        get => _enabled;
+        set
+        {
+            _enabled = value;
+            (this as MonoBehaviour)?.Sync();
+        }
+    }
 }
 
 public class MonoBehaviour : Behaviour
 {
+    static readonly Dictionary<(Type, string), MethodInfo> s_messages = new();
     internal bool awoken, live, started;
+
+    // Unity messages, found by reflection and cached per type.
+    internal void Send(string message)
+    {
+        var key = (GetType(), message);
+        if (!s_messages.TryGetValue(key, out var m)) s_messages[key] = m = Find(GetType(), message);
+        try
+        {
+            if (m?.Invoke(this, null) is IEnumerator e && message == "Start") StartCoroutine(e);
+        }
+        catch (Exception ex)
+        {
+            System.Console.Error.WriteLine((ex as TargetInvocationException)?.InnerException ?? ex);
+        }
+    }
+
+    static MethodInfo Find(Type t, string n) => t == typeof(MonoBehaviour) ? null : t.GetMethod(n, Members, null, Type.EmptyTypes, null) ?? Find(t.BaseType, n);
 
     // Sends Awake/OnEnable/OnDisable as the active and enabled state now requires.
     internal void Sync()
     {
         if (destroyed || GameObject.s_suspend > 0) return;
-        if (!awoken && _go.activeInHierarchy) { awoken = true; Msg.Send(this, Msg.Awake); }
-        bool want = !destroyed && awoken && enabled && _go.activeInHierarchy;
+        if (!awoken && gameObject.activeInHierarchy)
+        {
+            awoken = true;
+            Send("Awake");
+        }
+        bool want = !destroyed && awoken && enabled && gameObject.activeInHierarchy;
         if (want == live) return;
         live = want;
-        Msg.Send(this, want ? Msg.OnEnable : Msg.OnDisable);
-        if (!_go.activeInHierarchy) StopAllCoroutines();
+        Send(want ? "OnEnable" : "OnDisable");
+        if (!gameObject.activeInHierarchy) StopAllCoroutines();
     }
 
     internal void Retire()
     {
-        if (live) { live = false; Msg.Send(this, Msg.OnDisable); }
-        if (awoken) { awoken = false; Msg.Send(this, Msg.OnDestroy); }
+        if (live)
+        {
+            live = false;
+            Send("OnDisable");
+        }
+        if (awoken)
+        {
+            awoken = false;
+            Send("OnDestroy");
+        }
         StopAllCoroutines();
     }
 
     public Coroutine StartCoroutine(IEnumerator routine)
     {
-        if (!_go.activeInHierarchy)
+        if (!gameObject.activeInHierarchy)
         {
             Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
             return null;
@@ -330,103 +324,64 @@ public class MonoBehaviour : Behaviour
         return c;
     }
 
-    public void StopCoroutine(Coroutine routine) => routine?.Stop();
     public void StopAllCoroutines() => Coroutine.s_all.Where(c => c.owner == this).ToList().ForEach(c => c.Stop());
 }
 
-// Unity messages, found by reflection and cached per type.
-static class Msg
+public sealed class WaitForSeconds(float seconds)
 {
-    internal const int Awake = 0, OnEnable = 1, OnDisable = 2, OnDestroy = 3, Start = 4, FixedUpdate = 5, Update = 6, LateUpdate = 7;
-    static readonly string[] s_names = { "Awake", "OnEnable", "OnDisable", "OnDestroy", "Start", "FixedUpdate", "Update", "LateUpdate" };
-    static readonly Dictionary<Type, MethodInfo[]> s_cache = new Dictionary<Type, MethodInfo[]>();
-
-    internal static void Send(MonoBehaviour b, int msg)
-    {
-        if (!s_cache.TryGetValue(b.GetType(), out var ms))
-            s_cache[b.GetType()] = ms = s_names.Select(n => Find(b.GetType(), n)).ToArray();
-        try
-        {
-            if (ms[msg]?.Invoke(b, null) is IEnumerator e && msg == Start) b.StartCoroutine(e);
-        }
-        catch (Exception ex) { System.Console.Error.WriteLine((ex as TargetInvocationException)?.InnerException ?? ex); }
-    }
-
-    static MethodInfo Find(Type t, string n) => t == typeof(MonoBehaviour) ? null
-        : t.GetMethod(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null)
-            ?? Find(t.BaseType, n);
+    internal readonly float seconds = seconds;
 }
 
-public class YieldInstruction { }
-public sealed class WaitForEndOfFrame : YieldInstruction { }
-public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-public sealed class WaitForSeconds : YieldInstruction
+// Runs a routine and, inline, the enumerators it yields, up to what the innermost waits for: a frame or WaitForSeconds.
+public sealed class Coroutine
 {
-    internal readonly float seconds;
-    public WaitForSeconds(float seconds) { this.seconds = seconds; }
-}
-
-public sealed class Coroutine : YieldInstruction
-{
-    internal static readonly List<Coroutine> s_all = new List<Coroutine>();
+    internal static readonly List<Coroutine> s_all = new();
     internal readonly MonoBehaviour owner;
-    readonly IEnumerator routine;
-    bool done, endOfFrame;
-    Coroutine waiter, waitingOn;
+    readonly Stack<IEnumerator> routines = new();
     int frame;
     double until;
 
     internal Coroutine(MonoBehaviour owner, IEnumerator routine)
     {
         this.owner = owner;
-        this.routine = routine;
+        routines.Push(routine);
         s_all.Add(this);
     }
 
-    internal void Stop() { done = true; s_all.Remove(this); }
+    internal void Stop() => s_all.Remove(this);
 
-    // Runs up to the next yield and records what it waits for.
     internal void Resume()
     {
-        while (!done)
+        while (routines.Count > 0 && s_all.Contains(this))
         {
-            waitingOn = null; endOfFrame = false; until = 0;
-            object y;
             try
             {
-                if (!routine.MoveNext()) { Finish(); return; }
-                y = routine.Current;
+                if (routines.Peek().MoveNext())
+                {
+                    object y = routines.Peek().Current;
+                    frame = Time.frameCount + 1;
+                    until = y is WaitForSeconds w ? Time.s_time + w.seconds - 1e-6 : 0;
+                    if (y is not IEnumerator nested) return;
+                    routines.Push(nested);
+                    continue;
+                }
             }
-            catch (Exception e) { System.Console.Error.WriteLine(e); Finish(); return; }
-            frame = Time.frameCount + 1;
-            if (y is WaitForSeconds w) until = Time.s_time + w.seconds - 1e-6;
-            else if (y is WaitForEndOfFrame) { endOfFrame = true; if (Frame.s_inStep && !Frame.s_endPhase) frame--; }
-            else if (y is IEnumerator || y is Coroutine)
+            catch (Exception e)
             {
-                var c = y as Coroutine;
-                if (c == null) (c = new Coroutine(owner, (IEnumerator)y)).Resume();
-                if (c.done) continue;
-                c.waiter = this;
-                waitingOn = c;
+                System.Console.Error.WriteLine(e);
             }
-            return;
+            routines.Pop();
         }
-    }
-
-    void Finish()
-    {
         Stop();
-        if (waiter != null && !waiter.done && waiter.waitingOn == this) waiter.Resume();
     }
 
-    internal static void Advance(bool endPhase)
+    internal static void Advance()
     {
         foreach (var c in s_all.ToArray())
         {
-            if (c.done) continue;
+            if (!s_all.Contains(c)) continue;
             if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) c.Stop();
-            else if (c.waitingOn == null && c.endOfFrame == endPhase && Time.frameCount >= c.frame && Time.s_time >= c.until) c.Resume();
+            else if (Time.frameCount >= c.frame && Time.s_time >= c.until) c.Resume();
         }
     }
 }
@@ -434,44 +389,36 @@ public sealed class Coroutine : YieldInstruction
 // Stand-in API: the host drives the frames.
 public static class Frame
 {
-    internal static bool s_inStep, s_endPhase;
-    internal static readonly List<Object> s_pending = new List<Object>();
+    internal static readonly List<Object> s_pending = new();
 
     public static void Step(float dt = 0.02f)
     {
-        s_inStep = true;
-        try
+        Time.s_time += dt;
+        Time.deltaTime = dt;
+        Time.fixedDeltaTime = dt;
+        Time.frameCount++;
+        var live = GameObject.s_all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.live).ToList();
+        foreach (var b in live.Where(b => !b.started).ToList())
         {
-            Time.s_time += dt;
-            Time.deltaTime = Time.fixedDeltaTime = dt;
-            Time.frameCount++;
-            var live = GameObject.s_all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.live).ToList();
-            foreach (var b in live.Where(b => !b.started).ToList())
-            {
-                b.started = true;
-                if (b.live) Msg.Send(b, Msg.Start);
-            }
-            Each(live, Msg.FixedUpdate);
-            Each(live, Msg.Update);
-            Coroutine.Advance(false);
-            Each(live, Msg.LateUpdate);
-            s_endPhase = true;
-            Coroutine.Advance(true);
-            s_endPhase = false;
-            while (s_pending.Count > 0)
-            {
-                var a = s_pending.ToArray();
-                s_pending.Clear();
-                foreach (var o in a) Object.DestroyImmediate(o);
-            }
-            Input.EndStep();
+            b.started = true;
+            if (b.live) b.Send("Start");
         }
-        finally { s_inStep = s_endPhase = false; }
+        Each(live, "FixedUpdate");
+        Each(live, "Update");
+        Coroutine.Advance();
+        Each(live, "LateUpdate");
+        while (s_pending.Count > 0)
+        {
+            var pending = s_pending.ToArray();
+            s_pending.Clear();
+            foreach (var o in pending) Object.DestroyImmediate(o);
+        }
+        Input.EndStep();
     }
 
-    static void Each(List<MonoBehaviour> live, int msg)
+    static void Each(List<MonoBehaviour> live, string message)
     {
-        foreach (var b in live) if (b.live) Msg.Send(b, msg);
+        foreach (var b in live.Where(b => b.live)) b.Send(message);
     }
 
     public static void Run(float seconds, float dt = 0.02f)
@@ -480,76 +427,70 @@ public static class Frame
     }
 }
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
-    internal Transform _parent;
-    internal readonly List<Transform> children = new List<Transform>();
+    internal readonly List<Transform> children = new();
     Quaternion _localRotation = Quaternion.identity;
-
-    internal Transform() { }
 
     public Vector3 localPosition { get; set; }
     public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
     public Vector3 localScale { get; set; } = Vector3.one;
     public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-    public Transform parent { get => _parent; set => SetParent(value, true); }
-    public Transform root => _parent is null ? this : _parent.root;
+    public Transform parent { get; private set; }
+    public Transform root => parent is null ? this : parent.root;
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
-    public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
     public Vector3 position
     {
-        get => _parent is null ? localPosition : _parent.TransformPoint(localPosition);
-        set => localPosition = _parent is null ? value : _parent.InverseTransformPoint(value);
+        get => parent is null ? localPosition : parent.TransformPoint(localPosition);
+        set => localPosition = parent is null ? value : parent.InverseTransformPoint(value);
     }
 
     public Quaternion rotation
     {
-        get => _parent is null ? localRotation : _parent.rotation * localRotation;
-        set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        get => parent is null ? localRotation : parent.rotation * localRotation;
+        set => localRotation = parent is null ? value : Quaternion.Inverse(parent.rotation) * value;
     }
 
-    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-    public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
+    public Vector3 eulerAngles => rotation.eulerAngles;
+    public Vector3 lossyScale => parent is null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
     public Vector3 forward => rotation * Vector3.forward;
     public Vector3 right => rotation * Vector3.right;
     public Vector3 up => rotation * Vector3.up;
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-    public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-    public void Rotate(Vector3 eulers) => localRotation *= Quaternion.Euler(eulers);
-    public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
-    public bool IsChildOf(Transform p) => ReferenceEquals(this, p) || _parent?.IsChildOf(p) == true;
-    public void SetParent(Transform p) => SetParent(p, true);
+
+    public void SetPositionAndRotation(Vector3 p, Quaternion r)
+    {
+        position = p;
+        rotation = r;
+    }
 
     public Vector3 TransformPoint(Vector3 p)
     {
         Vector3 v = localPosition + localRotation * Vector3.Scale(localScale, p);
-        return _parent is null ? v : _parent.TransformPoint(v);
+        return parent is null ? v : parent.TransformPoint(v);
     }
 
     public Vector3 InverseTransformPoint(Vector3 p) =>
-        Div(Quaternion.Inverse(localRotation) * ((_parent is null ? p : _parent.InverseTransformPoint(p)) - localPosition), localScale);
+        Div(Quaternion.Inverse(localRotation) * ((parent is null ? p : parent.InverseTransformPoint(p)) - localPosition), localScale);
 
-    static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
+    static Vector3 Div(Vector3 a, Vector3 b) => new(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
-    public Transform Find(string n)
+    public Transform Find(string path)
     {
         Transform t = this;
-        foreach (var part in n.Split('/'))
-            if ((t = t.children.FirstOrDefault(c => c.name == part)) is null) return null;
+        foreach (var part in path.Split('/')) t = t?.children.FirstOrDefault(c => c.name == part);
         return t;
     }
 
     public void SetParent(Transform p, bool worldPositionStays)
     {
         if (!p) p = null;
-        if (p?.IsChildOf(this) == true) { Debug.LogError("Can't parent '" + name + "' under itself."); return; }
         Vector3 wp = position, ls = lossyScale;
         Quaternion wr = rotation;
-        _parent?.children.Remove(this);
-        (_parent = p)?.children.Add(this);
+        parent?.children.Remove(this);
+        parent = p;
+        p?.children.Add(this);
         if (worldPositionStays)
         {
             position = wp;
@@ -558,98 +499,71 @@ public class Transform : Component, IEnumerable
         }
         GameObject.Refresh(gameObject);
     }
-
-    // World-space box around a local box.
-    internal Bounds WorldBox(Bounds local)
-    {
-        var b = new Bounds(TransformPoint(local.center), Vector3.zero);
-        for (int i = 0; i < 8; i++)
-            b.Encapsulate(TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))));
-        return b;
-    }
 }
 
 public class ScriptableObject : Object
 {
-    public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-    public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+    public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
 }
 
-// Components that are plain state.
 public class Collider : Component
 {
     public bool enabled = true, isTrigger;
 }
 
-public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }
-public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; public int direction = 1; }
-public class SphereCollider : Collider { public Vector3 center; public float radius = 0.5f; }
-public class MeshCollider : Collider { public Mesh sharedMesh; }
-public class MeshRenderer : Renderer { }
-public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
-public class ParticleSystemRenderer : Renderer { }
-public class Mesh : Object { public Bounds bounds; }
-public class Light : Behaviour { public float intensity = 1, range = 10; public Color color = Color.white; }
-public class ParticleSystemForceField : Behaviour { public float startRange, endRange = 1; }
-
-public class Rigidbody : Component
+public class BoxCollider : Collider
 {
-    public float mass = 1;
-    public Vector3 velocity, angularVelocity;
-    public bool isKinematic, useGravity = true;
-    public Vector3 position { get => transform.position; set => transform.position = value; }
-    public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-    public void MovePosition(Vector3 p) => position = p;
-    public void MoveRotation(Quaternion r) => rotation = r;
+    public Vector3 center, size = Vector3.one;
+}
+
+public class CapsuleCollider : Collider
+{
+    public Vector3 center;
+    public float radius = 0.5f, height = 2;
 }
 
 public class Renderer : Component
 {
     public bool enabled = true;
-    public Material[] sharedMaterials = new Material[0];
-    public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
-    public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-    public Material sharedMaterial { get => sharedMaterials.FirstOrDefault(); set => sharedMaterials = new[] { value }; }
-
-    public Bounds bounds
-    {
-        get
-        {
-            Mesh m = (this as SkinnedMeshRenderer)?.sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh;
-            return transform.WorldBox(m ? m.bounds : new Bounds());
-        }
-    }
+    public Material sharedMaterial;
 }
 
-public class ParticleSystem : Component
+public class MeshRenderer : Renderer { }
+public class SkinnedMeshRenderer : Renderer { }
+public class ParticleSystemRenderer : Renderer { }
+public class ParticleSystem : Component { }
+public class Light : Behaviour { }
+
+public class ParticleSystemForceField : Behaviour
 {
-    public bool isPlaying { get; private set; }
-    public void Play() => isPlaying = true;
-    public void Stop() => isPlaying = false;
+    public float endRange = 1;
+}
+
+public class Rigidbody : Component
+{
+    public float mass = 1;
+    public Vector3 velocity;
+}
+
+public class Mesh : Object
+{
+    public Bounds bounds;
 }
 
 public class MeshFilter : Component
 {
     public Mesh sharedMesh;
-    public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 }
 
 [Serializable]
 public struct LOD
 {
-    public float screenRelativeTransitionHeight;
     public Renderer[] renderers;
-
-    public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-    {
-        this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-        this.renderers = renderers;
-    }
 }
 
 public class LODGroup : Component
 {
-    [SerializeField] LOD[] _lods = new LOD[0];
+    [SerializeField] LOD[] _lods = [];
     public LOD[] GetLODs() => (LOD[])_lods.Clone();
     public void SetLODs(LOD[] lods) => _lods = (LOD[])lods.Clone();
     public void RecalculateBounds() { }
@@ -658,77 +572,79 @@ public class LODGroup : Component
 public class AudioSource : Behaviour
 {
     public AudioClip clip;
-    public float volume = 1, pitch = 1;
+    public float volume = 1;
     public bool loop;
     bool playing;
     double started;
 
-    public void Play() { playing = clip; started = Time.s_time; }
-    public void Stop() => playing = false;
     public bool isPlaying => playing && clip && (loop || Time.s_time < started + clip.length - 1e-6);
+    public void Stop() => playing = false;
+
+    public void Play()
+    {
+        playing = clip;
+        started = Time.s_time;
+    }
 }
 
 public class AudioClip : Object
 {
     public float length { get; private set; }
-    public static AudioClip Create(string name, float length) => new AudioClip { name = name, length = length };
+    public static AudioClip Create(string name, float length) => new() { name = name, length = length };
 }
 
-// Plain assets.
 public class Texture2D : Object
 {
-    public int width, height;
-    Texture2D() { }
-    public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    public Texture2D(int width, int height) { }
 }
 
 public class Sprite : Object
 {
-    public Texture2D texture;
-    public Rect rect;
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new();
 }
 
 public class Shader : Object
 {
-    static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
-    public static Shader Find(string name) => s_shaders.TryGetValue(name, out var s) ? s : s_shaders[name] = new Shader { name = name };
+    static readonly Dictionary<string, Shader> s_shaders = new();
+    public static Shader Find(string name) => s_shaders.TryGetValue(name, out var s) ? s : s_shaders[name] = new() { name = name };
 }
 
-public class Material : Object
+public class Material(Shader shader) : Object
 {
-    public Shader shader;
-    public Color color = Color.white;
-    Material() { }
-    public Material(Shader shader) { this.shader = shader; }
+    public Shader shader = shader;
 }
 
 // Text bundles: a node per line, 2 spaces of indent per depth: "Name [at x,y,z] [rot x,y,z] [scale s] [mesh] [light] [audio] [inactive]".
 public class AssetBundle : Object
 {
     static readonly string[] s_keys = { "at", "rot", "scale", "mesh", "light", "audio", "inactive" };
-    static readonly Mesh s_unitMesh = new Mesh { name = "unit", bounds = new Bounds(Vector3.zero, Vector3.one) };
-    readonly List<Object> assets = new List<Object>();
-    GameObject holder;
+    static readonly Mesh s_unitMesh = new() { name = "unit", bounds = new(Vector3.zero, Vector3.one) };
+    readonly List<Object> assets = new();
 
     public static AssetBundle LoadFromFile(string path)
     {
-        if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-        var b = new AssetBundle { name = Path.GetFileName(path), holder = new GameObject(path) };
-        b.holder.SetActive(false);
-        var stack = new List<Transform> { b.holder.transform };
+        if (!File.Exists(path))
+        {
+            Debug.LogError("Unable to open archive file: " + path);
+            return null;
+        }
+        var bundle = new AssetBundle { name = Path.GetFileName(path) };
+        var holder = new GameObject(path);
+        holder.SetActive(false);
+        var stack = new List<Transform> { holder.transform };
         foreach (var line in File.ReadAllLines(path))
         {
-            string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0 || w[0][0] == '#') continue;
-            int depth = Math.Min((line.Length - line.TrimStart().Length) / 2, stack.Count - 1), k = 1;
+            int depth = Math.Min((line.Length - line.TrimStart().Length) / 2, stack.Count - 1);
+            int k = 1;
             while (k < w.Length && !s_keys.Contains(w[k])) k++;
             var go = new GameObject(string.Join(" ", w, 0, k));
             Transform tr = go.transform;
             tr.SetParent(stack[depth], false);
             stack.RemoveRange(depth + 1, stack.Count - depth - 1);
             stack.Add(tr);
-            if (depth == 0) b.assets.Add(go);
+            if (depth == 0) bundle.assets.Add(go);
             for (; k < w.Length; k++)
             {
                 if (w[k] == "at") tr.localPosition = Vec(w[++k]);
@@ -740,49 +656,40 @@ public class AssetBundle : Object
                 else if (w[k] == "mesh")
                 {
                     go.AddComponent<MeshFilter>().sharedMesh = s_unitMesh;
-                    b.assets.Add(go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Custom/Creature")) { name = go.name });
+                    bundle.assets.Add(go.AddComponent<MeshRenderer>().sharedMaterial = new(Shader.Find("Custom/Creature")) { name = go.name });
                 }
             }
         }
-        return b;
+        return bundle;
     }
 
     static Vector3 Vec(string s)
     {
         float[] p = s.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-        return new Vector3(p[0], p[1], p[2]);
+        return new(p[0], p[1], p[2]);
     }
 
     public T LoadAsset<T>(string name) where T : Object =>
         assets.Where(a => string.Equals(a.name, Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase))
-            .Select(a => a as T ?? (a as GameObject)?.GetComponent<T>()).FirstOrDefault(a => a != null);
+            .Select(a => a as T ?? (a as GameObject)?.GetComponent<T>())
+            .FirstOrDefault(a => a != null);
 
     public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().ToArray();
-
-    public void Unload(bool unloadAllLoadedObjects)
-    {
-        if (unloadAllLoadedObjects) DestroyImmediate(holder);
-        destroyed = true;
-    }
 }
 
 public static class ScreenCapture
 {
-    public static void CaptureScreenshot(string path) => File.WriteAllBytes(path,
-        Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYGAAAAAEAAH2FzhVAAAAAElFTkSuQmCC"));
+    public static void CaptureScreenshot(string path) =>
+        File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYGAAAAAEAAH2FzhVAAAAAElFTkSuQmCC"));
 }
 
 public static class Application
 {
     public static string persistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "saves");
-    public static bool isBatchMode => true;
-    public static void Quit() { }
 }
 
 public static class Debug
 {
-    public static void Log(object message) => System.Console.WriteLine(message);
-    public static void LogWarning(object message) => System.Console.WriteLine("Warning: " + message);
     public static void LogError(object message) => System.Console.Error.WriteLine("Error: " + message);
 }
 
@@ -790,84 +697,261 @@ public static class Time
 {
     internal static double s_time;
     public static float time => (float)s_time;
-    public static float unscaledTime => (float)s_time;
     public static float deltaTime { get; internal set; } = 0.02f;
     public static float fixedDeltaTime { get; internal set; } = 0.02f;
     public static int frameCount { get; internal set; }
-    public static float timeScale { get; internal set; } = 1;
 }
 
 public static class Input
 {
-    static readonly HashSet<KeyCode> s_held = new(), s_down = new(), s_up = new(), s_tap = new();
+    static readonly HashSet<KeyCode> s_held = new(), s_down = new(), s_tap = new();
 
     public static bool GetKey(KeyCode key) => s_held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-    public static bool GetMouseButton(int button) => false;
-    public static float GetAxis(string axisName) => 0;
 
     // Stand-in API for the host.
-    public static void Press(KeyCode key) { if (s_held.Add(key)) s_down.Add(key); }
-    public static void Release(KeyCode key) { if (s_held.Remove(key)) s_up.Add(key); }
-    public static void Tap(KeyCode key) { Press(key); s_tap.Add(key); }
+    public static void Press(KeyCode key)
+    {
+        if (s_held.Add(key)) s_down.Add(key);
+    }
+
+    public static void Release(KeyCode key) => s_held.Remove(key);
+
+    public static void Tap(KeyCode key)
+    {
+        Press(key);
+        s_tap.Add(key);
+    }
 
     internal static void EndStep()
     {
         s_down.Clear();
-        s_up.Clear();
-        foreach (var k in s_tap) Release(k);
+        s_held.ExceptWith(s_tap);
         s_tap.Clear();
     }
 }
 
-public enum KeyCode
-{
-    None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-    Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-    UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-    F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-    RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Mouse0 = 323, Mouse1, Mouse2,
-}
+public enum KeyCode { None = 0, B = 98, UpArrow = 273, DownArrow, RightArrow, LeftArrow }
 
+// Only the game's layers that the mod uses.
 public struct LayerMask
 {
-    static readonly string[] s_layers =
-    {
-        "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "effect", "character", "piece", "terrain",
-        "item", "ghost", "character_trigger", "static_solid", "piece_nonsolid", "character_ghost", "hitbox", "skybox",
-        "Default_small", "WaterVolume", "weapon", "blocker", "pathblocker", "viewblock", "character_net", "character_noenv", "vehicle",
-    };
+    static readonly Dictionary<int, string> s_layers = new() { [0] = "Default", [16] = "piece_nonsolid" };
 
-    public int value;
-
-    public static implicit operator int(LayerMask m) => m.value;
-    public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-    public static int NameToLayer(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(s_layers, name);
-    public static string LayerToName(int layer) => layer >= 0 && layer < s_layers.Length ? s_layers[layer] : "";
-    public static int GetMask(params string[] names) => names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
+    public static int NameToLayer(string name) => s_layers.FirstOrDefault(l => l.Value == name, new(-1, "")).Key;
+    public static string LayerToName(int layer) => s_layers.GetValueOrDefault(layer, "");
 }
 
 public static class Random
 {
-    static readonly System.Random s_rng = new System.Random(0);
-    public static float value => (float)s_rng.NextDouble();
-    public static float Range(float min, float max) => min + value * (max - min);
-    public static int Range(int min, int max) => max <= min ? min : s_rng.Next(min, max);
+    static readonly System.Random s_rng = new(0);
+    public static float Range(float min, float max) => min + (float)s_rng.NextDouble() * (max - min);
 }
 
 public sealed class SerializeField : Attribute { }
-public sealed class HideInInspector : Attribute { }
-public sealed class DisallowMultipleComponent : Attribute { }
-public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-public sealed class RequireComponent : Attribute
+public struct Vector3(float x, float y, float z)
 {
-    internal readonly Type type;
-    public RequireComponent(Type type) { this.type = type; }
+    public float x = x, y = y, z = z;
+
+    public static Vector3 zero => new(0, 0, 0);
+    public static Vector3 one => new(1, 1, 1);
+    public static Vector3 up => new(0, 1, 0);
+    public static Vector3 forward => new(0, 0, 1);
+    public static Vector3 right => new(1, 0, 0);
+    public float sqrMagnitude => x * x + y * y + z * z;
+    public float magnitude => (float)Math.Sqrt(sqrMagnitude);
+    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
+    public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => a * d;
+    public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
+    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
+    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
+    public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
+    public override int GetHashCode() => (x, y, z).GetHashCode();
+    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
+
+    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+    public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+    public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
+    public static Vector3 Min(Vector3 a, Vector3 b) => new(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
+    public static Vector3 Max(Vector3 a, Vector3 b) => new(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+    public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
+
+    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
+    {
+        float d = Distance(current, target);
+        return d <= maxDelta || d == 0 ? target : current + (target - current) / d * maxDelta;
+    }
+
+    public static float Angle(Vector3 a, Vector3 b)
+    {
+        float den = (float)Math.Sqrt(a.sqrMagnitude * b.sqrMagnitude);
+        return den < 1e-15f ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(a, b) / den, -1, 1)) * Mathf.Rad2Deg;
+    }
+
+    // Rotates the direction of a toward b, interpolating the lengths.
+    public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
+    {
+        t = Mathf.Clamp01(t);
+        float angle = Angle(a, b);
+        if (a.sqrMagnitude < 1e-12f || b.sqrMagnitude < 1e-12f || angle < 1e-3f) return Lerp(a, b, t);
+        Vector3 axis = Cross(a, b);
+        if (axis.sqrMagnitude < 1e-12f) axis = Cross(a, Math.Abs(a.normalized.x) < 0.9f ? right : up);
+        return Quaternion.AngleAxis(angle * t, axis) * a.normalized * Mathf.Lerp(a.magnitude, b.magnitude, t);
+    }
+
+    public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+    {
+        smoothTime = Math.Max(0.0001f, smoothTime);
+        float omega = 2 / smoothTime;
+        float k = omega * deltaTime;
+        float e = 1 / (1 + k + 0.48f * k * k + 0.235f * k * k * k);
+        Vector3 change = ClampMagnitude(current - target, maxSpeed * smoothTime);
+        Vector3 temp = (currentVelocity + omega * change) * deltaTime;
+        currentVelocity = (currentVelocity - omega * temp) * e;
+        Vector3 output = current - change + (change + temp) * e;
+        if (Dot(target - current, output - target) <= 0) return output;
+        currentVelocity = zero;
+        return target;
+    }
 }
+
+public record struct Vector2(float x, float y)
+{
+    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
+}
+
+public record struct Vector2Int(int x, int y)
+{
+    public static Vector2Int zero => new(0, 0);
+    public override string ToString() => $"({x}, {y})";
+}
+
+public struct Quaternion(float x, float y, float z, float w)
+{
+    public float x = x, y = y, z = z, w = w;
+
+    public static Quaternion identity => new(0, 0, 0, 1);
+
+    public static Quaternion operator *(Quaternion a, Quaternion b) => new(
+        a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+        a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+        a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+        a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+
+    public static Vector3 operator *(Quaternion q, Vector3 v)
+    {
+        var u = new Vector3(q.x, q.y, q.z);
+        Vector3 t = 2 * Vector3.Cross(u, v);
+        return v + q.w * t + Vector3.Cross(u, t);
+    }
+
+    static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+    static Quaternion Mul(Quaternion q, float s) => new(q.x * s, q.y * s, q.z * s, q.w * s);
+    public Quaternion normalized => Dot(this, this) < 1e-20f ? identity : Mul(this, 1 / (float)Math.Sqrt(Dot(this, this)));
+    public static Quaternion Inverse(Quaternion q) => Mul(new(-q.x, -q.y, -q.z, q.w), 1 / Math.Max(Dot(q, q), 1e-20f));
+    public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
+
+    // Unity order: Z first, then X, then Y.
+    public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+
+    public static Quaternion AngleAxis(float angle, Vector3 axis)
+    {
+        Vector3 n = axis.normalized;
+        double h = angle * Math.PI / 360;
+        float s = (float)Math.Sin(h);
+        return new(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
+    }
+
+    public Vector3 eulerAngles
+    {
+        get
+        {
+            Quaternion q = normalized;
+            float m12 = 2 * (q.y * q.z - q.w * q.x);
+            if (Math.Abs(m12) > 0.999999f)
+                return N(new Vector3(m12 < 0 ? 90 : -90, Mathf.Atan2(2 * (q.w * q.y - q.x * q.z), 1 - 2 * (q.y * q.y + q.z * q.z)) * Mathf.Rad2Deg, 0));
+            return N(new Vector3((float)Math.Asin(-m12), Mathf.Atan2(2 * (q.x * q.z + q.w * q.y), 1 - 2 * (q.x * q.x + q.y * q.y)),
+                Mathf.Atan2(2 * (q.x * q.y + q.w * q.z), 1 - 2 * (q.x * q.x + q.z * q.z))) * Mathf.Rad2Deg);
+        }
+    }
+
+    static Vector3 N(Vector3 v) => new(N(v.x), N(v.y), N(v.z));
+    static float N(float d) => (d = Mathf.Repeat(d, 360)) >= 360 ? 0 : d;
+
+    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+
+    // The Euler angles that turn Vector3.forward to forward, with the roll that brings Vector3.up nearest to upwards.
+    public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+    {
+        Vector3 f = forward.normalized;
+        if (f == Vector3.zero) return identity;
+        float pitch = (float)Math.Asin(-Mathf.Clamp(f.y, -1, 1));
+        float yaw = Mathf.Atan2(f.x, f.z);
+        Vector3 right = Vector3.Cross(upwards, f), level = new((float)Math.Cos(yaw), 0, -(float)Math.Sin(yaw));
+        float roll = Mathf.Atan2(Vector3.Dot(right, Vector3.Cross(f, level)), Vector3.Dot(right, level));
+        return Euler(new Vector3(pitch, yaw, roll) * Mathf.Rad2Deg);
+    }
+}
+
+public static class Mathf
+{
+    public const float Rad2Deg = 180 / (float)Math.PI;
+
+    public static float Min(float a, float b) => a < b ? a : b;
+    public static int Min(int a, int b) => a < b ? a : b;
+    public static float Max(float a, float b) => a > b ? a : b;
+    public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+    public static float Clamp01(float v) => Clamp(v, 0, 1);
+    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+    public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
+    public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
+    public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+    public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+    public static float Floor(float f) => (float)Math.Floor(f);
+    public static int RoundToInt(float f) => (int)Math.Round(f);
+
+    public static float DeltaAngle(float current, float target)
+    {
+        float d = Repeat(target - current, 360);
+        return d > 180 ? d - 360 : d;
+    }
+
+    public static float SmoothStep(float from, float to, float t)
+    {
+        t = Clamp01(t);
+        t = t * t * (3 - 2 * t);
+        return to * t + from * (1 - t);
+    }
+}
+
+public struct Bounds(Vector3 center, Vector3 size)
+{
+    public Vector3 center = center, extents = size * 0.5f;
+
+    public Vector3 size => extents * 2;
+    public Vector3 min => center - extents;
+    public Vector3 max => center + extents;
+
+    public void Encapsulate(Vector3 p)
+    {
+        Vector3 min = Vector3.Min(this.min, p), max = Vector3.Max(this.max, p);
+        extents = (max - min) * 0.5f;
+        center = min + extents;
+    }
+
+    public void Encapsulate(Bounds b)
+    {
+        Encapsulate(b.min);
+        Encapsulate(b.max);
+    }
+}
+
+public record struct Rect(float x, float y, float width, float height);

@@ -172,7 +172,6 @@ public class HitData
 
     public DamageTypes m_damage;
     public short m_toolTier;
-    public Vector3 m_point;
 }
 
 [Serializable]
@@ -240,7 +239,7 @@ public class Aoe : MonoBehaviour
     {
         IDestructible target = collider.GetComponentInParent<IDestructible>();
         if (target == null || collider.transform.root == transform.root) return false;
-        target.Damage(new HitData { m_damage = m_damage, m_toolTier = (short)m_toolTier, m_point = hitPoint });
+        target.Damage(new HitData { m_damage = m_damage, m_toolTier = (short)m_toolTier });
         return true;
     }
 }

@@ -334,30 +334,19 @@ public class MonsterAI : BaseAI
     public EffectList m_alertedEffects = new EffectList(), m_wakeupEffects = new EffectList(), m_sleepEffects = new EffectList();
     public bool m_attackPlayerObjects = true;
     public List<ItemDrop> m_consumeItems = new List<ItemDrop>();
-    private Vector3 m_randomMoveTarget;
     private float m_randomMoveTimer;
 
-    // A ridden tame is steered by its saddle; otherwise it idles.
+    // A ridden tame is steered by its saddle; otherwise it idles, taking a random step
+    // within m_randomMoveRange every m_randomMoveInterval.
     protected override bool UpdateAI(float dt)
     {
         Tameable tame = GetComponent<Tameable>();
         if (tame != null && tame.m_saddle != null && tame.m_saddle.UpdateRiding(dt)) return true;
-        IdleMovement(dt);
-        return true;
-    }
-
-    // Wanders within m_randomMoveRange of where it stands, a new spot every m_randomMoveInterval.
-    private void IdleMovement(float dt)
-    {
         m_randomMoveTimer += dt;
-        if (m_randomMoveTimer >= m_randomMoveInterval)
-        {
-            m_randomMoveTimer = 0f;
-            Vector2 offset = new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * m_randomMoveRange;
-            m_randomMoveTarget = transform.position + new Vector3(offset.x, 0f, offset.y);
-        }
-        if (m_randomMoveRange > 0f)
-            transform.position = Vector3.MoveTowards(transform.position, m_randomMoveTarget, m_character.m_walkSpeed * dt);
+        if (m_randomMoveTimer < m_randomMoveInterval) return true;
+        m_randomMoveTimer = 0f;
+        transform.position += new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)) * m_randomMoveRange;
+        return true;
     }
 }
 
@@ -408,8 +397,6 @@ public class Sadle : MonoBehaviour, Interactable, Hoverable, IDoodadController
     private ZNetView m_nview;
     private Tameable m_tambable;
     private float m_raiseStaminaTimer;
-    private Vector3 m_controlDir;
-    private bool m_run;
 
     private void Awake()
     {
@@ -455,11 +442,8 @@ public class Sadle : MonoBehaviour, Interactable, Hoverable, IDoodadController
         return user != 0 && Player.GetAllPlayers().Any(p => p.GetPlayerID() == user && p.IsAttached());
     }
 
-    public void ApplyControlls(Vector3 moveDir, Vector3 lookDir, bool run, bool autoRun, bool block)
-    {
-        m_controlDir = moveDir;
-        m_run = run;
-    }
+    // Vanilla hands the controls to the owner for UpdateRiding; riding a Lox is not stood in for.
+    public void ApplyControlls(Vector3 moveDir, Vector3 lookDir, bool run, bool autoRun, bool block) { }
 
     public bool UpdateRiding(float dt) => HaveValidUser();
     public bool IsValid() => this;

@@ -155,7 +155,7 @@ public class Inventory
 }
 
 // The inventory lives in the ZDO of its ZNetView (the root's when overridden).
-public class Container : MonoBehaviour, Hoverable, Interactable
+public class Container : MonoBehaviour, Interactable
 {
     public string m_name = "Container";
     public Sprite m_bkg;
@@ -199,9 +199,6 @@ public class Container : MonoBehaviour, Hoverable, Interactable
     }
 
     public Inventory GetInventory() => m_inventory;
-    public string GetHoverName() => m_name;
-    public string GetHoverText() => Localization.instance.Localize(m_name + (m_inventory.NrOfItems() == 0 ? " ( $piece_container_empty )" : "")
-        + "\n[<color=yellow><b>$KEY_Use</b></color>] $piece_container_open");
 
     public bool Interact(Humanoid character, bool hold, bool alt)
     {

@@ -246,8 +246,6 @@ public static class VanillaPrefabs
         s.m_maxStackSize = stack;
         s.m_teleportable = teleportable;
         s.m_itemType = type;
-        s.m_icons = new[] { Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f)) };
-        Child(go, "model", typeof(MeshFilter), typeof(MeshRenderer));
         return go;
     }
 

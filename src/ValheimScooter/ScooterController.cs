@@ -95,9 +95,14 @@ namespace ValheimScooter
             m_nview.Register("CG350_Eject", RPC_Eject);
         }
 
+        private Transform Part(string name)
+        {
+            return m_model != null ? m_model.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name) : null;
+        }
+
         private T Node<T>(string name) where T : Component
         {
-            Transform node = m_model != null ? m_model.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name) : null;
+            Transform node = Part(name);
             return node != null ? node.GetComponent<T>() : null;
         }
 
@@ -326,7 +331,7 @@ namespace ValheimScooter
                 m_shownRevision = zdo.DataRevision;
                 foreach (Accessory a in Accessory.All)
                 {
-                    Transform part = m_model != null ? m_model.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == a.ModelRoot) : null;
+                    Transform part = Part(a.ModelRoot);
                     if (part != null) part.gameObject.SetActive(Fitted(a.Slot) == a);
                 }
             }
