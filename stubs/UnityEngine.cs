@@ -16,13 +16,11 @@ public class Object
     internal const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
     static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", Members);
     static readonly Dictionary<Type, FieldInfo[]> s_fields = new();
-    static int s_nextId;
-    readonly int id = ++s_nextId;
     internal bool destroyed;
 
     public virtual string name { get; set; } = "";
     public override string ToString() => name;
-    public override int GetHashCode() => id;
+    public override int GetHashCode() => base.GetHashCode();
 
     // Unity's fake null: a destroyed Object equals null.
     public override bool Equals(object o) => o is null ? destroyed : ReferenceEquals(this, o);
@@ -71,7 +69,7 @@ public class Object
     }
 
     public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object =>
-        GameObject.s_all.Where(g => g.activeInHierarchy).ToArray().SelectMany(g => g.components.Prepend<Object>(g).OfType<T>()).ToArray();
+        GameObject.s_all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
     // mode 0: the original's world pose, then parent keeping it; 1: under parent, locals kept; 2: the given world pose.
     static T Clone<T>(T original, Transform parent, int mode, Vector3 position = default, Quaternion rotation = default) where T : Object
@@ -192,7 +190,7 @@ public class GameObject : Object
         Refresh(this);
     }
 
-    // Runs Awake/OnEnable/OnDisable over the hierarchy after an activation change.
+    // Runs Awake, or stops coroutines, over the hierarchy after an activation change.
     internal static void Refresh(GameObject g)
     {
         if (s_suspend > 0 || g.destroyed) return;
@@ -246,23 +244,14 @@ public class Component : Object
 
 public class Behaviour : Component
 {
-    [SerializeField] bool _enabled = true;
-
-    public bool enabled
-    {
-        get => _enabled;
-        set
-        {
-            _enabled = value;
-            (this as MonoBehaviour)?.Sync();
-        }
-    }
+    public bool enabled = true;
 }
 
 public class MonoBehaviour : Behaviour
 {
     static readonly Dictionary<(Type, string), MethodInfo> s_messages = new();
-    internal bool awoken, live, started;
+    internal bool awoken, started;
+    internal bool live => awoken && enabled && gameObject.activeInHierarchy;
 
     // Unity messages, found by reflection and cached per type.
     internal void Send(string message)
@@ -271,7 +260,7 @@ public class MonoBehaviour : Behaviour
         if (!s_messages.TryGetValue(key, out var m)) s_messages[key] = m = Find(GetType(), message);
         try
         {
-            if (m?.Invoke(this, null) is IEnumerator e && message == "Start") StartCoroutine(e);
+            m?.Invoke(this, null);
         }
         catch (Exception ex)
         {
@@ -281,29 +270,20 @@ public class MonoBehaviour : Behaviour
 
     static MethodInfo Find(Type t, string n) => t == typeof(MonoBehaviour) ? null : t.GetMethod(n, Members, null, Type.EmptyTypes, null) ?? Find(t.BaseType, n);
 
-    // Sends Awake/OnEnable/OnDisable as the active and enabled state now requires.
+    // Sends Awake when first active; stops the coroutines when inactive.
     internal void Sync()
     {
         if (destroyed || GameObject.s_suspend > 0) return;
-        if (!awoken && gameObject.activeInHierarchy)
+        if (!gameObject.activeInHierarchy) StopAllCoroutines();
+        else if (!awoken)
         {
             awoken = true;
             Send("Awake");
         }
-        bool want = !destroyed && awoken && enabled && gameObject.activeInHierarchy;
-        if (want == live) return;
-        live = want;
-        Send(want ? "OnEnable" : "OnDisable");
-        if (!gameObject.activeInHierarchy) StopAllCoroutines();
     }
 
     internal void Retire()
     {
-        if (live)
-        {
-            live = false;
-            Send("OnDisable");
-        }
         if (awoken)
         {
             awoken = false;
@@ -316,10 +296,11 @@ public class MonoBehaviour : Behaviour
     {
         if (!gameObject.activeInHierarchy)
         {
-            Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+            System.Console.Error.WriteLine("Error: Coroutine couldn't be started because the game object '" + name + "' is inactive!");
             return null;
         }
         var c = new Coroutine(this, routine ?? throw new NullReferenceException());
+        Coroutine.s_all.Add(c);
         c.Resume();
         return c;
     }
@@ -332,45 +313,30 @@ public sealed class WaitForSeconds(float seconds)
     internal readonly float seconds = seconds;
 }
 
-// Runs a routine and, inline, the enumerators it yields, up to what the innermost waits for: a frame or WaitForSeconds.
-public sealed class Coroutine
+// Runs a routine up to what it waits for: the next frame (null) or WaitForSeconds.
+public sealed class Coroutine(MonoBehaviour owner, IEnumerator routine)
 {
     internal static readonly List<Coroutine> s_all = new();
-    internal readonly MonoBehaviour owner;
-    readonly Stack<IEnumerator> routines = new();
+    internal readonly MonoBehaviour owner = owner;
     int frame;
     double until;
-
-    internal Coroutine(MonoBehaviour owner, IEnumerator routine)
-    {
-        this.owner = owner;
-        routines.Push(routine);
-        s_all.Add(this);
-    }
 
     internal void Stop() => s_all.Remove(this);
 
     internal void Resume()
     {
-        while (routines.Count > 0 && s_all.Contains(this))
+        try
         {
-            try
+            if (routine.MoveNext())
             {
-                if (routines.Peek().MoveNext())
-                {
-                    object y = routines.Peek().Current;
-                    frame = Time.frameCount + 1;
-                    until = y is WaitForSeconds w ? Time.s_time + w.seconds - 1e-6 : 0;
-                    if (y is not IEnumerator nested) return;
-                    routines.Push(nested);
-                    continue;
-                }
+                frame = Time.frameCount + 1;
+                until = routine.Current is WaitForSeconds w ? Time.s_time + w.seconds - 1e-6 : 0;
+                return;
             }
-            catch (Exception e)
-            {
-                System.Console.Error.WriteLine(e);
-            }
-            routines.Pop();
+        }
+        catch (Exception e)
+        {
+            System.Console.Error.WriteLine(e);
         }
         Stop();
     }
@@ -397,7 +363,7 @@ public static class Frame
         Time.deltaTime = dt;
         Time.fixedDeltaTime = dt;
         Time.frameCount++;
-        var live = GameObject.s_all.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.live).ToList();
+        var live = GameObject.s_all.SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.live).ToList();
         foreach (var b in live.Where(b => !b.started).ToList())
         {
             b.started = true;
@@ -435,7 +401,7 @@ public class Transform : Component
     public Vector3 localPosition { get; set; }
     public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
     public Vector3 localScale { get; set; } = Vector3.one;
-    public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+    public Vector3 localEulerAngles => localRotation.eulerAngles;
     public Transform parent { get; private set; }
     public Transform root => parent is null ? this : parent.root;
     public int childCount => children.Count;
@@ -476,12 +442,7 @@ public class Transform : Component
 
     static Vector3 Div(Vector3 a, Vector3 b) => new(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
-    public Transform Find(string path)
-    {
-        Transform t = this;
-        foreach (var part in path.Split('/')) t = t?.children.FirstOrDefault(c => c.name == part);
-        return t;
-    }
+    public Transform Find(string name) => children.FirstOrDefault(c => c.name == name);
 
     public void SetParent(Transform p, bool worldPositionStays)
     {
@@ -525,7 +486,6 @@ public class CapsuleCollider : Collider
 public class Renderer : Component
 {
     public bool enabled = true;
-    public Material sharedMaterial;
 }
 
 public class MeshRenderer : Renderer { }
@@ -614,10 +574,10 @@ public class Material(Shader shader) : Object
     public Shader shader = shader;
 }
 
-// Text bundles: a node per line, 2 spaces of indent per depth: "Name [at x,y,z] [rot x,y,z] [scale s] [mesh] [light] [audio] [inactive]".
+// Text bundles: a node per line, 2 spaces of indent per depth: "Name [at x,y,z] [scale s] [mesh] [light] [audio]".
 public class AssetBundle : Object
 {
-    static readonly string[] s_keys = { "at", "rot", "scale", "mesh", "light", "audio", "inactive" };
+    static readonly string[] s_keys = { "at", "scale", "mesh", "light", "audio" };
     static readonly Mesh s_unitMesh = new() { name = "unit", bounds = new(Vector3.zero, Vector3.one) };
     readonly List<Object> assets = new();
 
@@ -625,7 +585,7 @@ public class AssetBundle : Object
     {
         if (!File.Exists(path))
         {
-            Debug.LogError("Unable to open archive file: " + path);
+            System.Console.Error.WriteLine("Error: Unable to open archive file: " + path);
             return null;
         }
         var bundle = new AssetBundle { name = Path.GetFileName(path) };
@@ -648,15 +608,14 @@ public class AssetBundle : Object
             for (; k < w.Length; k++)
             {
                 if (w[k] == "at") tr.localPosition = Vec(w[++k]);
-                else if (w[k] == "rot") tr.localEulerAngles = Vec(w[++k]);
                 else if (w[k] == "scale") tr.localScale = Vector3.one * float.Parse(w[++k], CultureInfo.InvariantCulture);
                 else if (w[k] == "light") go.AddComponent<Light>();
                 else if (w[k] == "audio") go.AddComponent<AudioSource>().clip = AudioClip.Create(go.name, 1);
-                else if (w[k] == "inactive") go.SetActive(false);
                 else if (w[k] == "mesh")
                 {
                     go.AddComponent<MeshFilter>().sharedMesh = s_unitMesh;
-                    bundle.assets.Add(go.AddComponent<MeshRenderer>().sharedMaterial = new(Shader.Find("Custom/Creature")) { name = go.name });
+                    go.AddComponent<MeshRenderer>();
+                    bundle.assets.Add(new Material(Shader.Find("Custom/Creature")) { name = go.name });
                 }
             }
         }
@@ -688,11 +647,6 @@ public static class Application
     public static string persistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "saves");
 }
 
-public static class Debug
-{
-    public static void LogError(object message) => System.Console.Error.WriteLine("Error: " + message);
-}
-
 public static class Time
 {
     internal static double s_time;
@@ -704,31 +658,14 @@ public static class Time
 
 public static class Input
 {
-    static readonly HashSet<KeyCode> s_held = new(), s_down = new(), s_tap = new();
+    static readonly HashSet<KeyCode> s_down = new();
 
-    public static bool GetKey(KeyCode key) => s_held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
 
-    // Stand-in API for the host.
-    public static void Press(KeyCode key)
-    {
-        if (s_held.Add(key)) s_down.Add(key);
-    }
+    // Stand-in API for the host: the key is down until the end of the step.
+    public static void Tap(KeyCode key) => s_down.Add(key);
 
-    public static void Release(KeyCode key) => s_held.Remove(key);
-
-    public static void Tap(KeyCode key)
-    {
-        Press(key);
-        s_tap.Add(key);
-    }
-
-    internal static void EndStep()
-    {
-        s_down.Clear();
-        s_held.ExceptWith(s_tap);
-        s_tap.Clear();
-    }
+    internal static void EndStep() => s_down.Clear();
 }
 
 public enum KeyCode { None = 0, B = 98, UpArrow = 273, DownArrow, RightArrow, LeftArrow }
@@ -740,12 +677,6 @@ public struct LayerMask
 
     public static int NameToLayer(string name) => s_layers.FirstOrDefault(l => l.Value == name, new(-1, "")).Key;
     public static string LayerToName(int layer) => s_layers.GetValueOrDefault(layer, "");
-}
-
-public static class Random
-{
-    static readonly System.Random s_rng = new(0);
-    public static float Range(float min, float max) => min + (float)s_rng.NextDouble() * (max - min);
 }
 
 public sealed class SerializeField : Attribute { }
@@ -784,12 +715,6 @@ public struct Vector3(float x, float y, float z)
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 
-    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
-    {
-        float d = Distance(current, target);
-        return d <= maxDelta || d == 0 ? target : current + (target - current) / d * maxDelta;
-    }
-
     public static float Angle(Vector3 a, Vector3 b)
     {
         float den = (float)Math.Sqrt(a.sqrMagnitude * b.sqrMagnitude);
@@ -823,10 +748,7 @@ public struct Vector3(float x, float y, float z)
     }
 }
 
-public record struct Vector2(float x, float y)
-{
-    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-}
+public record struct Vector2(float x, float y);
 
 public record struct Vector2Int(int x, int y)
 {
@@ -912,10 +834,9 @@ public static class Mathf
     public static float Clamp01(float v) => Clamp(v, 0, 1);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
-    public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
+    public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
     public static float Pow(float f, float p) => (float)Math.Pow(f, p);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-    public static float Floor(float f) => (float)Math.Floor(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
 
     public static float DeltaAngle(float current, float target)

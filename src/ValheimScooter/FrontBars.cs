@@ -19,8 +19,8 @@ namespace ValheimScooter
             LocalizationManager.Instance.GetLocalization().AddTranslation("English", new Dictionary<string, string>
             {
                 ["cg350_row1"] = "ROW-1 Right-of-Way Assist",
-                ["cg350_row1_desc"] = "Comfort-Glide ROW-1 bull bar. Fits CG-350 series only. Clears the way through brush "
-                                      + "and rubble. Hold it on your hotbar and use it on a parked scooter.",
+                ["cg350_row1_desc"] = "Comfort-Glide ROW-1 bull bar. Fits CG-350 series only. "
+                                      + "Hold it on your hotbar and use it on a parked scooter.",
                 ["cg350_row1_fit"] = "fit the ROW-1 Right-of-Way Assist",
                 ["cg350_row1_fitted"] = "ROW-1 Right-of-Way Assist fitted",
             });

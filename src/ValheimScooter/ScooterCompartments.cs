@@ -44,7 +44,7 @@ namespace ValheimScooter
             return "cg350_items_" + c;
         }
 
-        /// <summary>A compartment's items, read off the ZDO.</summary>
+        // A compartment's items, read off the ZDO.
         internal Inventory Read(Compartment c)
         {
             var inventory = new Inventory(m_container.m_name, m_container.m_bkg, m_container.m_width, m_container.m_height);
@@ -77,7 +77,7 @@ namespace ValheimScooter
             m_container.GetInventory().Load(new ZPackage(zdo.GetString(ItemsKey)));
         }
 
-        /// <summary>Use on the basket opens the basket; the trunk opens through Open.</summary>
+        // Use on the basket opens the basket; the trunk opens through Open.
         [HarmonyPatch(typeof(Container), nameof(Container.Interact))]
         private static class Container_Interact
         {

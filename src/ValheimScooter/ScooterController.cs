@@ -11,22 +11,18 @@ namespace ValheimScooter
     /// </summary>
     public class ScooterController : MonoBehaviour
     {
-        // Nodes of the CG350 model.
+        // Nodes of the CG350 model, and keys of the scooter's ZDO.
         private const string HeadlightNode = "Headlight";
         private const string LampLeftNode = "IndicatorLeft";
         private const string LampRightNode = "IndicatorRight";
         private const string HornNode = "Horn";
         private const string MotorNode = "Motor";
-
-        // ZDO keys.
         private const string SlotKey = "cg350_slot_";
         private const string SignalKey = "cg350_signal";
         private const string HeadlightKey = "cg350_headlight";
 
-        // Turn signal states, as kept in the ZDO.
+        // Turn signal states, and the headlight's override (0 follows the night).
         private const int SignalLeft = 1, SignalRight = 2, SignalHazard = 3;
-
-        // Headlight override, as kept in the ZDO: 0 follows the night.
         private const int HeadlightOn = 1, HeadlightOff = 2;
 
         private const float Gravity = 20f;
@@ -53,7 +49,7 @@ namespace ValheimScooter
         private bool m_jump, m_flat;
         private uint m_shownRevision = uint.MaxValue;
 
-        /// <summary>The controller of the scooter that a component belongs to.</summary>
+        // The controller of the scooter that a component belongs to.
         public static ScooterController Of(Component c)
         {
             return c != null ? c.GetComponentInParent<ScooterController>() : null;
@@ -106,9 +102,9 @@ namespace ValheimScooter
             return node != null ? node.GetComponent<T>() : null;
         }
 
-        // ---- riding and driving -------------------------------------------------------
+        // Riding and driving.
 
-        /// <summary>The rider's input: x steers, y is Run (hare), z is the throttle.</summary>
+        // The rider's input: x steers, y is Run (hare), z is the throttle.
         public void SendDrive(Vector3 input, float skill)
         {
             m_nview.InvokeRPC("CG350_Drive", input, skill);
@@ -167,7 +163,7 @@ namespace ValheimScooter
             return true;
         }
 
-        // ---- storage and portals ------------------------------------------------------
+        // Storage and portals.
 
         internal Inventory ReadCompartment(Compartment compartment)
         {
@@ -185,7 +181,7 @@ namespace ValheimScooter
                 || (ReadCompartment(Compartment.Basket).IsTeleportable() && ReadCompartment(Compartment.Trunk).IsTeleportable());
         }
 
-        /// <summary>The portal the driver rides into; the scooter follows only a portal.</summary>
+        // The portal the driver rides into; the scooter follows only a portal.
         internal static void NotePortal(TeleportWorld portal)
         {
             s_portal = portal;
@@ -203,7 +199,7 @@ namespace ValheimScooter
             transform.SetPositionAndRotation(pos, rot);
         }
 
-        // ---- accessories --------------------------------------------------------------
+        // Accessories.
 
         internal Accessory Fitted(Slot slot)
         {
@@ -215,7 +211,7 @@ namespace ValheimScooter
             get { return Fitted(Slot.Side) == Accessory.Sidecar; }
         }
 
-        /// <summary>Fits an accessory from the user's inventory on a parked scooter.</summary>
+        // Fits an accessory from the user's inventory on a parked scooter.
         internal bool Fit(Accessory a, Humanoid user, ItemDrop.ItemData item)
         {
             if (Driving || Fitted(a.Slot) != null)
@@ -278,7 +274,7 @@ namespace ValheimScooter
             passenger.Message(MessageHud.MessageType.Center, "$cg350_ejected");
         }
 
-        // ---- horn, motor and lights ---------------------------------------------------
+        // Horn, motor and lights.
 
         public void Honk()
         {
