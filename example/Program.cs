@@ -6,8 +6,9 @@ using ValheimScooter;
 
 public static class Host
 {
-    // Game time stepped after each command: long enough for cg350_build's coroutines.
-    public const float CommandSeconds = 5f;
+    // Game time stepped after the start and after each command: long enough for DevKit's
+    // spawn automation and for cg350_build's coroutines.
+    public const float CommandSeconds = 6f;
 
     public static void Boot()
     {
@@ -15,7 +16,7 @@ public static class Host
         new GameObject("FejdStartup").AddComponent<FejdStartup>();
         Frame.Run(0.5f);
         if (Player.m_localPlayer == null) StartWorld();
-        Frame.Run(0.5f);
+        Frame.Run(CommandSeconds);
     }
 
     // Pick (or make) a character and a world, and press Start.

@@ -29,7 +29,6 @@ internal static class Game
             + "[Dev]\nAutoStart = true\nCheatsOnSpawn = true\nAutoCommands = cg350_build\nShotOnSpawnDelay = 2\n");
         ManualLogSource.LogEvent += (s, e) => Log.Add(e.Data.ToString());
         Host.Boot();
-        Frame.Run(6f);
         ConfigText = File.ReadAllText(Path.Combine(Paths.ConfigPath, Plugin.ModGuid + ".cfg"));
     }
 
