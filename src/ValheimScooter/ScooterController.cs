@@ -43,6 +43,7 @@ namespace ValheimScooter
         private Light m_headlight, m_lampLeft, m_lampRight;
         private AudioSource m_horn, m_motor;
         private Demister m_demister;
+        private Transform[] m_parts;
 
         private Vector3 m_input;
         private float m_inputTime, m_skill, m_speed, m_lift;
@@ -73,6 +74,7 @@ namespace ValheimScooter
             m_lampRight = Node<Light>(LampRightNode);
             m_horn = Node<AudioSource>(HornNode);
             m_motor = Node<AudioSource>(MotorNode);
+            m_parts = Accessory.All.Select(a => Part(a.ModelRoot)).ToArray();
 
             // The headlight's demister reaches from the nose to the end of its range.
             GameObject clear = new GameObject("HeadlightDemister");
@@ -325,11 +327,8 @@ namespace ValheimScooter
             if (zdo.DataRevision != m_shownRevision)
             {
                 m_shownRevision = zdo.DataRevision;
-                foreach (Accessory a in Accessory.All)
-                {
-                    Transform part = Part(a.ModelRoot);
-                    if (part != null) part.gameObject.SetActive(Fitted(a.Slot) == a);
-                }
+                for (int i = 0; i < m_parts.Length; i++)
+                    if (m_parts[i] != null) m_parts[i].gameObject.SetActive(Fitted(Accessory.All[i].Slot) == Accessory.All[i]);
             }
 
             int signal = zdo.GetInt(SignalKey);
