@@ -339,7 +339,7 @@ namespace ValheimScooter
 
             // The sidecar: one passenger seat at SC_SeatAttach and a trunk on
             // SC_Suitcase. The passenger is a second rider; the pod model itself
-            // is hidden.
+            // is hidden until the sidecar is fitted.
             Transform podRoot = System.Linq.Enumerable.FirstOrDefault(model.GetComponentsInChildren<Transform>(true),
                 t => t.name == "SidecarRoot");
             Transform podChair = podRoot != null ? System.Linq.Enumerable.FirstOrDefault(
@@ -364,7 +364,7 @@ namespace ValheimScooter
                 SidecarSeat seat = seatObject.AddComponent<SidecarSeat>();
                 seat.m_attachPoint = podAttach;
 
-                // The pod model is hidden.
+                // The pod model is hidden until the sidecar is fitted (ScooterController shows it).
                 podRoot.gameObject.SetActive(false);
 
                 Transform suitcase = System.Linq.Enumerable.FirstOrDefault(
