@@ -9,8 +9,6 @@ namespace Jotunn.Entities;
 
 public class CustomLocalization
 {
-    public void AddTranslation(ref string language, Dictionary<string, string> words) => AddTranslation(language, words);
-
     // The stand-in game speaks English.
     public void AddTranslation(string language, Dictionary<string, string> words)
     {

@@ -24,8 +24,7 @@ namespace ValheimScooter
         public static void Init()
         {
             CustomLocalization loc = LocalizationManager.Instance.GetLocalization();
-            string english = "English";
-            loc.AddTranslation(ref english, new Dictionary<string, string>
+            loc.AddTranslation("English", new Dictionary<string, string>
             {
                 { "cg350_name",           "Comfort-Glide CG-350 Elite" },
                 { "cg350_desc",           "4-wheel mid-size mobility scooter. 4.25 mph. 300 lb capacity. Delta tiller. Front basket included." },
