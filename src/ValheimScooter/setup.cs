@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BepInEx.Logging;
 using HarmonyLib;
 using Jotunn.Configs;
@@ -290,8 +291,8 @@ namespace ValheimScooter
 
             // The basket is an inventory: a Container whose trigger box follows
             // the tub's mesh.
-            Transform tub = System.Linq.Enumerable.FirstOrDefault(model.GetComponentsInChildren<Transform>(true),
-                t => t.name == "BasketTub");
+            Transform tub = model.GetComponentsInChildren<Transform>(true)
+                .FirstOrDefault(t => t.name == "BasketTub");
             if (tub != null)
             {
                 GameObject storageObject = new GameObject("BasketStorage");
@@ -339,10 +340,10 @@ namespace ValheimScooter
             // The sidecar: one passenger seat at SC_SeatAttach and a trunk on
             // SC_Suitcase. The passenger is a second rider; the pod model itself
             // is hidden until the sidecar is fitted.
-            Transform podRoot = System.Linq.Enumerable.FirstOrDefault(model.GetComponentsInChildren<Transform>(true),
-                t => t.name == "SidecarRoot");
-            Transform podChair = podRoot != null ? System.Linq.Enumerable.FirstOrDefault(
-                podRoot.GetComponentsInChildren<Transform>(true), t => t.name == "SC_SeatAttach") : null;
+            Transform podRoot = model.GetComponentsInChildren<Transform>(true)
+                .FirstOrDefault(t => t.name == "SidecarRoot");
+            Transform podChair = podRoot != null ? podRoot.GetComponentsInChildren<Transform>(true)
+                .FirstOrDefault(t => t.name == "SC_SeatAttach") : null;
             if (podRoot != null && podChair != null)
             {
                 // The seat and its attach point are aligned with the scooter, not the pod.
@@ -366,8 +367,8 @@ namespace ValheimScooter
                 // The pod model is hidden until the sidecar is fitted (ScooterController shows it).
                 podRoot.gameObject.SetActive(false);
 
-                Transform suitcase = System.Linq.Enumerable.FirstOrDefault(
-                    podRoot.GetComponentsInChildren<Transform>(true), t => t.name == "SC_Suitcase");
+                Transform suitcase = podRoot.GetComponentsInChildren<Transform>(true)
+                    .FirstOrDefault(t => t.name == "SC_Suitcase");
                 MeshFilter caseMesh = suitcase != null ? suitcase.GetComponent<MeshFilter>() : null;
                 if (caseMesh != null && caseMesh.sharedMesh != null)
                 {
@@ -410,9 +411,9 @@ namespace ValheimScooter
                 }
 
                 // The ejector rig is not shown.
-                Transform ejectroPod = System.Linq.Enumerable.FirstOrDefault(model.GetComponentsInChildren<Transform>(true),
-                    t => t.name == "EjectoPod");
-                if (ejectroPod != null) ejectroPod.gameObject.SetActive(false);
+                Transform ejectoPod = model.GetComponentsInChildren<Transform>(true)
+                    .FirstOrDefault(t => t.name == "EjectoPod");
+                if (ejectoPod != null) ejectoPod.gameObject.SetActive(false);
             }
             else
                 Plugin.Log.LogWarning("CG-350: no SidecarRoot/SC_SeatAttach in the model, no sidecar");
