@@ -92,12 +92,12 @@ namespace ValheimScooter
             // Drop the base item's own colliders.
             foreach (Collider c in root.GetComponents<Collider>()) UnityEngine.Object.DestroyImmediate(c);
 
-            var bundle = Assets.Prefab("CG350");
-            var visual = UnityEngine.Object.Instantiate(bundle, root.transform, false);
+            var model = Assets.Prefab(ScooterSetup.ModelAsset);
+            var visual = UnityEngine.Object.Instantiate(model, root.transform, false);
             visual.name = a.Id + "Visual";
             visual.transform.localPosition = Vector3.zero;
-            visual.transform.localRotation = bundle.transform.localRotation;   // keep the unit's lie
-            visual.transform.localScale = Vector3.one * 1.2f;
+            visual.transform.localRotation = model.transform.localRotation;   // keep the unit's lie
+            visual.transform.localScale = Vector3.one * ScooterConfig.ModelScale;
 
             var keep = visual.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == a.ModelRoot)
                 ?? throw new Exception("no " + a.ModelRoot + " in the model");

@@ -36,7 +36,7 @@ namespace ValheimScooter
 
         internal static Sprite RenderIcon(float pitch, float yaw, float dist, bool noFlag = false, int size = 128)
         {
-            GameObject model = Assets.Prefab("CG350");
+            GameObject model = Assets.Prefab(ScooterSetup.ModelAsset);
             GameObject clone = IconModel(model);
             if (noFlag)
                 foreach (Transform t in clone.GetComponentsInChildren<Transform>(true))
@@ -55,7 +55,7 @@ namespace ValheimScooter
 
             try
             {
-                GameObject scooter = Assets.Prefab("CG350");
+                GameObject scooter = Assets.Prefab(ScooterSetup.ModelAsset);
 
                 // -- Build piece: physical scooter with Piece strapped on ------
                 GameObject piece = PrefabManager.Instance.CreateEmptyPrefab(PieceName, true);
@@ -63,10 +63,10 @@ namespace ValheimScooter
                     if (!(c is Transform) && !(c is ZNetView)) Object.DestroyImmediate(c);
 
                 GameObject model = Object.Instantiate(scooter, piece.transform, false);
-                model.name = "CG350";
+                model.name = ScooterSetup.ModelAsset;
                 model.transform.localPosition = Vector3.zero;
-                model.transform.localRotation = Quaternion.Euler(0f, 180f, 0f) * scooter.transform.localRotation;
-                model.transform.localScale = Vector3.one * 1.2f;
+                model.transform.localRotation = Quaternion.Euler(0f, ScooterConfig.ModelYaw, 0f) * scooter.transform.localRotation;
+                model.transform.localScale = Vector3.one * ScooterConfig.ModelScale;
                 StripSidecarKit(model);
 
                 foreach (Collider c in piece.GetComponentsInChildren<Collider>(true)) Object.DestroyImmediate(c);
@@ -124,7 +124,7 @@ namespace ValheimScooter
             ZNetView nview = GetComponent<ZNetView>();
             if (nview == null || !nview.IsValid() || !nview.IsOwner()) return;
 
-            GameObject prefab = ZNetScene.instance.GetPrefab("CG350_Scooter");
+            GameObject prefab = ZNetScene.instance.GetPrefab(ScooterSetup.PrefabName);
             if (prefab == null)
             {
                 Plugin.Log.LogError("CG-350 creature prefab missing at delivery");

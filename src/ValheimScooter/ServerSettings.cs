@@ -59,7 +59,7 @@ namespace ValheimScooter
             if (ZNetScene.instance != null)
             {
                 SetCoins(ZNetScene.instance.GetPrefab(ScooterPiece.PieceName)?.GetComponent<Piece>()?.m_resources, ScooterConfig.ScooterPriceCoins.Value);
-                ApplyStats(ZNetScene.instance.GetPrefab("CG350_Scooter")?.GetComponent<Character>(), false);
+                ApplyStats(ZNetScene.instance.GetPrefab(ScooterSetup.PrefabName)?.GetComponent<Character>(), false);
             }
             foreach (ScooterController cs in UnityEngine.Object.FindObjectsByType<ScooterController>(FindObjectsSortMode.None))
                 ApplyStats(cs.GetComponent<Character>(), true);

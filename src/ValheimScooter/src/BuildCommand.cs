@@ -87,7 +87,7 @@ namespace ValheimScooter
 
                 table.UpdateAvailable(s_knownRecipes(player), player, false, player.NoCostCheat());
 
-                GameObject prefab = PrefabManager.Instance.GetPrefab("CG350_Piece");
+                GameObject prefab = PrefabManager.Instance.GetPrefab(ScooterPiece.PieceName);
                 var piece = prefab != null ? prefab.GetComponent<Piece>() : null;
                 if (piece == null) { Plugin.Log.LogError("cg350_build: piece prefab missing"); yield break; }
                 bool ok = player.HaveRequirements(piece, Player.RequirementMode.IsKnown);
@@ -118,7 +118,7 @@ namespace ValheimScooter
                     // look down at the ghost for screenshots/inspection
                     AccessTools.Field(typeof(Player), "m_lookPitch").SetValue(player, 35f);
                     GameObject ghost = AccessTools.Field(typeof(Player), "m_placementGhost").GetValue(player) as GameObject;
-                    Transform model = ghost != null ? ghost.transform.Find("CG350") : null;
+                    Transform model = ghost != null ? ghost.transform.Find(ScooterSetup.ModelAsset) : null;
                     Plugin.Log.LogInfo($"cg350_build: ghost only. ghost rot=" + (ghost != null ? ghost.transform.eulerAngles.ToString() : "none")
                         + " model local rot=" + (model != null ? model.localEulerAngles.ToString() : "none")
                         + " model up=" + (model != null ? model.up.ToString() : "none"));
