@@ -20,7 +20,7 @@ namespace ValheimScooter
         }
 
         // -- Render helpers ----------------------------------------------------
-        private static void StripSidecarKit(GameObject go)
+        private static void StripAccessories(GameObject go)
         {
             Accessory.StripAll(go);
         }
@@ -29,7 +29,7 @@ namespace ValheimScooter
         {
             GameObject clone = Object.Instantiate(model);
             clone.name = model.name;
-            StripSidecarKit(clone);
+            StripAccessories(clone);
             clone.SetActive(false);
             return clone;
         }
@@ -67,7 +67,7 @@ namespace ValheimScooter
                 model.transform.localPosition = Vector3.zero;
                 model.transform.localRotation = Quaternion.Euler(0f, ScooterConfig.ModelYaw, 0f) * scooter.transform.localRotation;
                 model.transform.localScale = Vector3.one * ScooterConfig.ModelScale;
-                StripSidecarKit(model);
+                StripAccessories(model);
 
                 foreach (Collider c in piece.GetComponentsInChildren<Collider>(true)) Object.DestroyImmediate(c);
                 BoxCollider bc = piece.AddComponent<BoxCollider>();

@@ -42,7 +42,7 @@ namespace ValheimScooter
             PrefabManager.OnVanillaPrefabsAvailable -= Add;
             try
             {
-                var coreConfig = new ItemConfig
+                var config = new ItemConfig
                 {
                     Name = SharedName,
                     Description = "$cg350_sidecar_desc",
@@ -50,12 +50,12 @@ namespace ValheimScooter
                     Weight = 50f,
                     StackSize = 1
                 };
-                coreConfig.AddRequirement(new RequirementConfig("Coins", ScooterConfig.SidecarPriceCoins.Value));
-                coreConfig.AddRequirement(new RequirementConfig("Bronze", 4));
-                coreConfig.AddRequirement(new RequirementConfig("LeatherScraps", 6));
+                config.AddRequirement(new RequirementConfig("Coins", ScooterConfig.SidecarPriceCoins.Value));
+                config.AddRequirement(new RequirementConfig("Bronze", 4));
+                config.AddRequirement(new RequirementConfig("LeatherScraps", 6));
 
                 ItemDrop.ItemData.SharedData shared = null;
-                Accessory.RegisterItem(Accessory.Sidecar, coreConfig, Quaternion.Euler(18f, 215f, 0f),
+                Accessory.RegisterItem(Accessory.Sidecar, config, Quaternion.Euler(18f, 215f, 0f),
                     sh => shared = sh);
 
                 // Ejecto Seato

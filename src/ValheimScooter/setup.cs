@@ -397,10 +397,10 @@ namespace ValheimScooter
                     float seatBack = podCollider.center.z - podCollider.size.z * 0.5f;
                     float seatFront = podCollider.center.z + podCollider.size.z * 0.5f;
                     const float lidMargin = 0.03f;                            // world units
-                    float boltLeft = lidLimit + lidMargin / podLossy.z;
-                    if (boltLeft > seatBack && boltLeft < seatFront)
+                    float seatStart = lidLimit + lidMargin / podLossy.z;
+                    if (seatStart > seatBack && seatStart < seatFront)
                     {
-                        seatBack = boltLeft;
+                        seatBack = seatStart;
                         podCollider.center = new Vector3(podCollider.center.x, podCollider.center.y, (seatBack + seatFront) * 0.5f);
                         podCollider.size = new Vector3(podCollider.size.x, podCollider.size.y, seatFront - seatBack);
                     }
