@@ -48,8 +48,7 @@ namespace ValheimScooter
             if (p.IsRiding() || p.IsEncumbered()) return false;
             Player occ = c.Passenger();
             if (occ != null && occ != p) { p.Message(MessageHud.MessageType.Center, "$msg_blocked"); return false; }
-            string anim = m_attachAnimation;
-            p.AttachStart(m_attachPoint, c.gameObject, false, false, false, anim, m_detachOffset, null);
+            p.AttachStart(m_attachPoint, c.gameObject, false, false, false, m_attachAnimation, m_detachOffset, null);
             s_lastSit = Time.time;
             return true;
         }

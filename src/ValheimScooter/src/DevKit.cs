@@ -61,8 +61,7 @@ namespace ValheimScooter
             try
             {
                 string file = CharacterFile.Value.ToLowerInvariant();
-                bool havePlayer = PlayerProfile.HaveProfile(file);
-                if (!havePlayer)
+                if (!PlayerProfile.HaveProfile(file))
                 {
                     var profile = new PlayerProfile(file, FileHelpers.FileSource.Local);
                     profile.SetName(CharacterName.Value);
@@ -72,8 +71,7 @@ namespace ValheimScooter
                 }
                 fejd.SelectCharacter(file, FileHelpers.FileSource.Local);
 
-                bool haveWorld = World.HaveWorld(WorldName.Value);
-                if (!haveWorld)
+                if (!World.HaveWorld(WorldName.Value))
                 {
                     var world = new World(WorldName.Value, WorldSeed.Value);
                     world.m_fileSource = FileHelpers.FileSource.Local;
