@@ -149,10 +149,10 @@ namespace ValheimScooter
         }
 
         // ---- the accessory kits -----------------------------------------------------
-        public static readonly Accessory Sidecar = new Accessory("sidecar", ValheimScooter.Slot.Side, 1, "CG350_Sidecar",
+        public static readonly Accessory Sidecar = new Accessory("sidecar", Slot.Side, 1, "CG350_Sidecar",
             "SidecarRoot", "EjectoPod");
 
-        public static readonly Accessory Row1 = new Accessory("row1", ValheimScooter.Slot.Front, 1, "CG350_ROW1",
+        public static readonly Accessory Row1 = new Accessory("row1", Slot.Front, 1, "CG350_ROW1",
             "BullBarRoot")
         { ChopTier = 2, PickTier = 1 };
 
