@@ -90,11 +90,11 @@ namespace ValheimScooter
                 GameObject prefab = PrefabManager.Instance.GetPrefab(ScooterPiece.PieceName);
                 var piece = prefab != null ? prefab.GetComponent<Piece>() : null;
                 if (piece == null) { Plugin.Log.LogError("cg350_build: piece prefab missing"); yield break; }
-                bool ok = player.HaveRequirements(piece, Player.RequirementMode.IsKnown);
+                bool known = player.HaveRequirements(piece, Player.RequirementMode.IsKnown);
                 bool canBuild = player.HaveRequirements(piece, Player.RequirementMode.CanBuild);
                 bool inMenu = table.GetPieceIndex(piece, out Vector2Int pieceIndex, out Piece.PieceCategory cat);
                 var reqs = System.Array.ConvertAll(piece.m_resources, r => $"{r.m_resItem.m_itemData.m_shared.m_name} x{r.m_amount}");
-                Plugin.Log.LogInfo($"cg350_build: in menu={inMenu} category={cat} index={pieceIndex} known={ok} canBuild={canBuild} resources={string.Join(", ", reqs)} station={(piece.m_craftingStation != null ? piece.m_craftingStation.m_name : "none")}");
+                Plugin.Log.LogInfo($"cg350_build: in menu={inMenu} category={cat} index={pieceIndex} known={known} canBuild={canBuild} resources={string.Join(", ", reqs)} station={(piece.m_craftingStation != null ? piece.m_craftingStation.m_name : "none")}");
                 if (!inMenu) yield break;
 
                 s_selectedCategory(table) = cat;
